@@ -1,0 +1,13 @@
+namespace FlatDatabase
+{
+    /// <summary>
+    /// Shared open/close contract for the flat-database types.
+    /// </summary>
+    public interface IOpenClose
+    {
+        void Close();
+
+        bool IsOpen { get; }
+
+    }
+}
