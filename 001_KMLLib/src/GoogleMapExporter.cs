@@ -298,7 +298,7 @@ namespace KMLLib
 
             // Now the real test
             if (style.Poly.ColorSet && style.Poly.FillSet && style.Poly.Fill)
-                myWriter.WriteLine(", {0}, {1} );", CreateColorString(style.Poly.ColorPoly), ((float)style.Line.ColorLine.A / 255d).ToString(ciFormat));
+                myWriter.WriteLine(", {0}, {1} );", CreateColorString(style.Poly.ColorPoly), ((float)style.Poly.ColorPoly.A / 255d).ToString(ciFormat));
             else
                 myWriter.WriteLine(", \"#FFFFFF\", 0.0); "); 
 

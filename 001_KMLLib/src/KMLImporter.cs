@@ -102,7 +102,7 @@ namespace KMLLib
             if (myStyleMap.ContainsKey(name))
             {
                 string sStyle = myStyleMap[name] as string;
-                return myStyles[sStyle] as KMLStyle;
+                return myStyles[sStyle.TrimStart('#')] as KMLStyle;
             }
             return myStyles[name] as KMLStyle;
         }
@@ -141,10 +141,10 @@ namespace KMLLib
 
         private Color ColorFromGoogleHex(string sval)
         {
-            int nR = Convert.ToByte(sval.Substring(0, 2), 16);
-            int nG = Convert.ToByte(sval.Substring(6, 2), 16);
-            int nB = Convert.ToByte(sval.Substring(4, 2), 16);
-            int nA = Convert.ToByte(sval.Substring(2, 2), 16);
+            int nR = Convert.ToByte(sval.Substring(6, 2), 16);
+            int nG = Convert.ToByte(sval.Substring(4, 2), 16);
+            int nB = Convert.ToByte(sval.Substring(2, 2), 16);
+            int nA = Convert.ToByte(sval.Substring(0, 2), 16);
             return Color.FromArgb(nA, nR, nG, nB);
         }
 
