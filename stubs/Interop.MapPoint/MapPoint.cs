@@ -186,6 +186,14 @@ namespace Interop.MapPoint
             return shape;
         }
 
+        /// <summary>For the host: a straight line, as the user would draw it.</summary>
+        public Shape AddLine(Location BeginLocation, Location EndLocation)
+        {
+            Shape shape = AddPolyline(new Location[] { BeginLocation, EndLocation });
+            shape.Type = GeoShapeType.geoLine;
+            return shape;
+        }
+
         public IEnumerator GetEnumerator()
         {
             return Items.ToArray().GetEnumerator();

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
-using MapPoint;
+using Interop.MapPoint;
+using MapPoint = Interop.MapPoint;
 
 namespace PriroMex
 {

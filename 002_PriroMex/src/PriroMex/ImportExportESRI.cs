@@ -617,7 +617,7 @@ namespace PriroMex
 				string strPrjFilename = Path.ChangeExtension(sSHPFilename, ".prj");
 				projExternal = new OGRWrapper.Projection();
 				projExternal.CreateProjectionFromESRI(strPrjFilename);
-				projMapPoint =  new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.WGS84);
+				projMapPoint =  new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
 				m_Transformer = new OGRWrapper.Transformer(projExternal, projMapPoint);
 				m_bTransformCoords = true;
 			}
@@ -749,7 +749,7 @@ namespace PriroMex
 			FlatDatabase.DBase.File dbFile = new FlatDatabase.DBase.File();
 
 			// Set up the projections
-			this.projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.WGS84);
+			this.projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
 			this.projExternal = myPM.CreateProjection();
 			this.m_Transformer = new OGRWrapper.Transformer(this.projMapPoint, this.projExternal);
 
@@ -979,7 +979,7 @@ namespace PriroMex
 
 		public void ExportAllShapes(string sFile, Hashtable myShapes, Interop.MapPoint.Map myMap, bool bPushpins)
 		{
-			this.projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.WGS84);
+			this.projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
 			this.projExternal = myPM.CreateProjection();
 			this.m_Transformer = new OGRWrapper.Transformer(this.projMapPoint, this.projExternal);
 
@@ -1450,7 +1450,7 @@ namespace PriroMex
 
 			string sDBFilename = Path.ChangeExtension(sFilenameBase, ".dbf");
 
-			DBase.File dbFile = new DBase.File();
+			FlatDatabase.DBase.File dbFile = new FlatDatabase.DBase.File();
 
 			if (!dbFile.Create(sDBFilename, pColumns))
 			{

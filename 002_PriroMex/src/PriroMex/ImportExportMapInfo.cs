@@ -218,7 +218,7 @@ namespace PriroMex
                             // if the line was in the incorrect format
                             // as well
                             projExternal.CreateProjectionFromCoordSys(sEarth);
-                            projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.MapPoint_North_America);
+                            projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
                             m_Transformer = new OGRWrapper.Transformer(projExternal, projMapPoint);
                             m_bTransformCoords = true;
                         }
@@ -905,7 +905,7 @@ namespace PriroMex
             System.IO.StreamWriter wr_mif = new System.IO.StreamWriter(sFile, false);
             String sMid = System.IO.Path.ChangeExtension(sFile, ".mid");
             System.IO.StreamWriter wr_mid = new System.IO.StreamWriter(sMid, false);
-            projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.MapPoint_North_America);
+            projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
             projExternal = myPM.CreateProjection();
             m_Transformer = new OGRWrapper.Transformer(projMapPoint, projExternal);
             int iProgress = 0;
@@ -1040,7 +1040,7 @@ namespace PriroMex
             System.IO.StreamWriter wr_mif = new System.IO.StreamWriter(sFile, false);
             String sMid = System.IO.Path.ChangeExtension(sFile, ".mid");
             System.IO.StreamWriter wr_mid = new System.IO.StreamWriter(sMid, false);
-            projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.MapPoint_North_America);
+            projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
             projExternal = myPM.CreateProjection(); 
             m_Transformer = new OGRWrapper.Transformer(projMapPoint, projExternal);
             int iProgress = 0;
