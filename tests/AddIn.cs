@@ -1,0 +1,135 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using Interop.MapPoint;
+using PriroMex;
+
+namespace Tests
+{
+    /// <summary>
+    /// Does MapPoint's part for a test: a map, the add-in connected to it on a fresh trial, and
+    /// a user who answers each dialog the add-in shows.
+    /// </summary>
+    class AddIn : IDisposable
+    {
+        public readonly Interop.MapPoint.Application App = new Interop.MapPoint.Application();
+        public readonly Connect Connect = new Connect();
+        public readonly List<string> Dialogs = new List<string>();
+        public Func<Form, bool> Answer = delegate { return false; };
+        readonly Timer timer = new Timer { Interval = 50 };
+
+        public AddIn() : this(true) { }
+
+        public AddIn(bool freshTrial)
+        {
+            if (freshTrial)
+                Licence.Reset();
+            timer.Tick += delegate { AnswerDialogs(); };
+            timer.Start();
+            Array custom = new object[0];
+            Connect.OnConnection(App, 0, null, ref custom);
+        }
+
+        public Map Map { get { return App.ActiveMap; } }
+
+        public Hashtable Selected { get { return ShapeController.SelectedShapes; } }
+
+        public void Dispose()
+        {
+            timer.Dispose();
+        }
+
+        /// <summary>Runs a command by its name, as MapPoint's Tools menu does.</summary>
+        public void Invoke(string methodName)
+        {
+            foreach (Command cmd in App.Commands)
+                if (cmd.MethodName == methodName)
+                    cmd.Target.GetType().GetMethod(methodName).Invoke(cmd.Target, null);
+        }
+
+        public Shape AddShape(string name, params double[] latLon)
+        {
+            Location[] ring = new Location[latLon.Length / 2 + 1];
+            for (int i = 0; i < latLon.Length / 2; i++)
+                ring[i] = Map.GetLocation(latLon[2 * i], latLon[2 * i + 1]);
+            ring[ring.Length - 1] = ring[0];
+            Shape shape = Map.Shapes.AddPolyline(ring);
+            shape.Name = name;
+            return shape;
+        }
+
+        public void Select(Shape shape)
+        {
+            Map.Selection = shape;
+            Invoke("SelectShape");
+        }
+
+        public Shape MapShape(string name)
+        {
+            foreach (Shape s in Map.Shapes)
+                if (s.Name == name)
+                    return s;
+            return null;
+        }
+
+        public static string TempFile(string ext)
+        {
+            return Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ext);
+        }
+
+        // the user: continues the trial, takes each dialog's OK and answers Yes to each question
+        void AnswerDialogs()
+        {
+            List<Form> forms = new List<Form>();
+            try
+            {
+                foreach (Form f in System.Windows.Forms.Application.OpenForms)
+                    forms.Add(f);
+            }
+            catch (InvalidOperationException)
+            {
+                return;
+            }
+            foreach (Form f in forms)
+            {
+                if (!f.Modal || !f.Visible)
+                    continue;
+                Dialogs.Add(f.Text);
+                if (Answer(f))
+                    continue;
+                if (f is NagForm)
+                    Click(f, "Continue Trial", "Cancel");
+                else if (f is ExportOptionsForm)
+                    Click(f, "OKButton");
+                else if (f is BoundaryDlg)
+                    Click(f, "buttonOK");
+                else
+                    f.DialogResult = DialogResult.Yes;
+            }
+        }
+
+        /// <summary>Clicks the first of the named or labelled buttons that is enabled.</summary>
+        public static void Click(Control form, params string[] names)
+        {
+            foreach (string name in names)
+                foreach (Control c in All(form))
+                    if (c is Button && c.Enabled && (c.Name == name || c.Text == name))
+                    {
+                        ((Button)c).PerformClick();
+                        return;
+                    }
+        }
+
+        public static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c))
+                    yield return d;
+            }
+        }
+    }
+}
