@@ -76,7 +76,7 @@ namespace PriroMex
             }
             else
             {
-                if (myPM.BoundarySource == SOURCE_NONE) radioNone.Checked = true;
+                if (myPM.BoundarySource == SOURCE_NONE) radioAllPins.Checked = true;
                 radioNone.Enabled = false;
                 checkIncludeShapes.Checked = false;
                 checkIncludeShapes.Enabled = false;		// some sort of data is needed
@@ -365,7 +365,7 @@ namespace PriroMex
         private void radioNone_CheckedChanged(object sender, EventArgs e)
         {
             comboPushpinSets.Enabled = false;
-            if (!radioNone.Checked) checkIncludeShapes.Checked = true;
+            if (radioNone.Checked) checkIncludeShapes.Checked = true;
         }
 
         private void comboPushpinSets_SelectedIndexChanged(object sender, EventArgs e)

@@ -847,7 +847,8 @@ namespace PriroMex
 						BoundingBox bbox = this.CreateBoundingBox(first);
 
 						// The first coordinate is written at the start of the ring. The loop then
-						// walks the shape's coordinates clockwise from it.
+						// walks the shape's coordinates clockwise from it; an open line is written
+						// in its stored order.
 						if (myPM.ExportCloseAllShapes)
 						{
 							this.WriteCoord(writer, first, ref bbox);
@@ -855,7 +856,7 @@ namespace PriroMex
 
 						for (int i=0; i < shp.NumberOfCoords; i++)
 						{
-							MPCoord coord = shp.MoveClockwise(ref ptr);
+							MPCoord coord = myPM.ExportCloseAllShapes ? shp.MoveClockwise(ref ptr) : shp.GetCoord(i);
 							this.WriteCoord(writer, coord, ref bbox);
 						}
 

@@ -449,7 +449,8 @@ namespace PriroMex
                 }
             } // dataset iterator
                // All pushpins done!
-            WriteExcelArray(pushpins, 2, 1, iDataRows + 1, iDataCols, excelData);
+            if (iDataRows > 0)
+                WriteExcelArray(pushpins, 2, 1, iDataRows + 1, iDataCols, excelData);
             pushpins = null;
             return true;
         }

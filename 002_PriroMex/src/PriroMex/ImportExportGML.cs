@@ -368,11 +368,9 @@ namespace PriroMex
                 {
                     MPShape pShape = myShapes[mpShape.Name] as MPShape;
                     bFillIsVisible = pShape.FillColourX >= 0;
-                    // Colours from the table are written as 0 when hidden, while colours from the
-                    // map are written as -1; on import only the -1 form hides the line or fill.
-                    iFillCol = bFillIsVisible ? pShape.FillColourX : 0;
+                    iFillCol = bFillIsVisible ? pShape.FillColourX : -1;
                     bLineIsVisible = pShape.LineColourX >=0;
-                    iLineCol = bLineIsVisible ? pShape.LineColourX : 0;
+                    iLineCol = bLineIsVisible ? pShape.LineColourX : -1;
                     if (bLineIsVisible) { int iLineWidth = pShape.LineThicknessX; }
                 }
                 else

@@ -108,7 +108,6 @@ namespace PriroMex
                     MessageBox.Show("There was a problem parsing the KML file: Import has been abandoned",
                         "PriroMex: Import", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     myProgressForm.WaitUntilThreadHasStopped();
-                    myProgressForm = null;
                     return;
                 }
                 numShapes = import.Shapes.Count;
@@ -121,7 +120,6 @@ namespace PriroMex
                     MessageBox.Show("No shapes were found in the KML file that could be drawn.",
                         "PriroMex: Import", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     myProgressForm.WaitUntilThreadHasStopped();
-                    myProgressForm = null;
                     return;
                 }
                 // Each Add method returns 0 for a skipped shape, so the count can stay below
@@ -371,8 +369,6 @@ namespace PriroMex
                 foreach (MPShape shp in myShapes.Values)
                 {
                     List<MPCoord> lst = shp.DigitizePointsOnly(thisMap);
-                    // A shape with no digitized points is skipped without moving nCtr, so later
-                    // shapes read the styles of earlier ones.
                     if (lst != null) {
                         KMLCoord[] kmlcoords = new KMLCoord[lst.Count];
                         for (int i = 0; i < kmlcoords.Length; i++) {
@@ -395,8 +391,9 @@ namespace PriroMex
                         }
                         pf.SetStatus(nCtr, 0);
                     }
+                    else nCtr++;
                 }
-                // After a cancel the file is not closed here and no success message is shown.
+                // After a cancel no success message is shown.
                 if (!pf.Stopped()) {
                     pf.Stop();
                     export.CloseFile();
@@ -415,6 +412,7 @@ namespace PriroMex
                 MessageBox.Show("There was an error during the export process:\n" + e.Message, "PriroMex: Export Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             pf.Stop();
+            export.CloseFile();
             pf.WaitUntilThreadHasStopped();
             pf = null;
         }

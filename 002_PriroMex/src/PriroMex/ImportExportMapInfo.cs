@@ -509,6 +509,7 @@ namespace PriroMex
 
                 m_lLineIndex++;
                 short sSym = ParseSymbolName();
+                m_lLineIndex--;
 
                 Location f = CreateLocation(dLatitude, dLongitude);
                 if (f == null)
@@ -554,6 +555,7 @@ namespace PriroMex
                 }
 
                 short sSym = ParseSymbolName();
+                m_lLineIndex--;
 
                 for (int j = 0; (j < numPts) && (!myProgressForm.Stopped()); j++)
                 {
@@ -828,7 +830,7 @@ namespace PriroMex
                         iSize = (8 * (iSize - 10)) / 60;
                     }
                     oShape.Line.Weight = iSize;
-                    oShape.Line.Visible = (iTrans > 0);
+                    oShape.Line.Visible = (iTrans > 1);
                     oShape.Line.ForeColor = bgr;
                 }
             }
@@ -932,7 +934,7 @@ namespace PriroMex
                     if (myPM.ExportCloseAllShapes)
                     {
                         ms.Digitize(myMap);
-                        if (ms.NumberOfCoords >= 4)
+                        if (ms.NumberOfCoords >= 3)
                         {
                             wr_mif.WriteLine("REGION 1");
                             // note: we add an extra point to close the shape
@@ -1268,6 +1270,7 @@ namespace PriroMex
                                         {
                                             Pushpin pp = ros2.Pushpin;
                                             MPCoord cd = new MPCoord(pp.Location);
+                                            wr_mif.Write("POINT");
                                             WriteCoord(wr_mif, cd);
                                             wr_mif.WriteLine(" SYMBOL ({0},0,10 )", pp.Symbol + 32);
                                             iProgress += 2;

@@ -537,7 +537,6 @@ namespace PriroMex
         /// </summary>
         public List<MPCoord> DigitizePointsOnly(Map oMap)
         {
-            _pnts = new List<MPCoord>();
             // Find the MapPoint Shape equivalent to this MPShape and translate into a MPShape
             foreach (Shape oShp in oMap.Shapes)
             {
