@@ -20,7 +20,7 @@ namespace Host
             addIn.OnConnection(app, 0, null, ref custom);
 
             Form window = new Form { Text = "Map (MapPoint stand-in)", Width = 600, Height = 400 };
-            ListBox list = new ListBox { Dock = DockStyle.Fill };
+            ListBox list = new ListBox { Dock = DockStyle.Fill, FormattingEnabled = true };
             MenuStrip menu = new MenuStrip();
             ToolStripMenuItem tools = new ToolStripMenuItem("Tools");
             menu.Items.Add(tools);
