@@ -38,7 +38,10 @@ namespace Tests
 
         public void Dispose()
         {
+            Array custom = new object[0];
+            Connect.OnDisconnection(0, ref custom);
             timer.Dispose();
+            Licence.Reset();
         }
 
         /// <summary>Runs a command by its name, as MapPoint's Tools menu does.</summary>

@@ -39,6 +39,11 @@ namespace Tests
                 Assert.Equal(0x123456, shape.Line.ForeColor);
                 Assert.Equal(0x00FF00, shape.Fill.ForeColor);
                 Assert.True(shape.Fill.Visible);
+
+                // closing the map deselects every shape
+                addIn.Select(shape);
+                addIn.Dispose();
+                Assert.Equal(0x123456, shape.Line.ForeColor);
             }
         }
     }

@@ -92,5 +92,162 @@ namespace Tests
                     Assert.Contains(back, b => b.SequenceEqual(shape));
             }
         }
+
+        [Theory]
+        [InlineData((int)ExportType.VirtualEarth, "new VELatLong(50.5,-2.5), ", "shape.SetFillColor(new VEColor(0,255,0,")]
+        [InlineData((int)ExportType.GoogleMaps, "new GLatLng(50.5,-2.5), ", "\"#00FF00\"")]
+        public void WebPagesHoldTheSelectedShapes(int exportType, string vertex, string fill)
+        {
+            string file = AddIn.TempFile(".html");
+            using (AddIn addIn = ImportSample())
+            {
+                addIn.Select(addIn.MapShape("Field"));
+                ExportAs(addIn, (ExportType)exportType, file, false, false);
+            }
+            string page = File.ReadAllText(file);
+            Assert.Contains(vertex, page);
+            Assert.Contains(fill, page);
+        }
+
+        [Fact]
+        public void AllShapesExportWithPushpinsAndTheirNotes()
+        {
+            string file = AddIn.TempFile(".shp");
+            using (AddIn addIn = ImportSample())
+                ExportAs(addIn, ExportType.SHP, file, true, true);
+            using (AddIn addIn = new AddIn())
+            {
+                addIn.Connect.ImportFile(file);
+                Assert.Equal(2, addIn.Map.Shapes.Count);
+                addIn.Connect.ImportFile(file.Replace(".shp", "_pushpin.shp"));
+                Assert.Equal(new[] { "50.75,-2.75", "51.2,-2.2" }, PinsOf(addIn.Map));
+                List<string> notes = new List<string>();
+                foreach (DataSet ds in addIn.Map.DataSets)
+                {
+                    Recordset rs = ds.QueryAllRecords();
+                    for (rs.MoveFirst(); !rs.EOF; rs.MoveNext())
+                        notes.Add(rs.Pushpin.Note);
+                }
+                Assert.Contains("NAME: Farm\r\nNOTE: Open daily", notes);
+            }
+        }
+
+        [Fact]
+        public void ExcelListsThePinsOfADataLayerInsideEachShape()
+        {
+            StringWriter excel = new StringWriter();
+            TextWriter console = Console.Out;
+            using (AddIn addIn = new AddIn())
+            {
+                addIn.Select(addIn.AddShape("Zone", 50, 0, 52, 0, 52, 2, 50, 2));
+                addIn.Select(addIn.AddShape("Empty", 10, 10, 11, 10, 11, 11));
+                DataSet stores = addIn.Map.DataSets.Add("Stores", GeoDataMapType.geoDataMapTypeKML, GeoDataSetHowCreated.geoDataSetImported);
+                stores.AddPushpin(addIn.Map.GetLocation(51, 1), "Inside", new Field("Manager", "Ann"));
+                stores.AddPushpin(addIn.Map.GetLocation(53, 1), "Outside", new Field("Manager", "Bob"));
+                Console.SetOut(excel);
+                try
+                {
+                    ExportAs(addIn, ExportType.ExcelPushpin, "", false, false);
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+            }
+            string shown = excel.ToString();
+            Assert.Contains("Zone!B2 = Inside", shown);
+            Assert.Contains("Zone!E2 = Stores", shown);
+            Assert.Contains("Zone!H1 = Manager", shown);
+            Assert.Contains("Zone!H2 = Ann", shown);
+            Assert.DoesNotContain("Outside", shown);
+            Assert.Contains("Empty!A1 = Shape", shown);
+            Assert.DoesNotContain("#N/A", shown);
+        }
+
+        [Fact]
+        public void BoundaryAroundFourPushpinsExtended()
+        {
+            using (AddIn addIn = new AddIn())
+            {
+                double[][] pins = { new[] { 50.0, 0.0 }, new[] { 51.0, 0.1 }, new[] { 51.1, 1.0 }, new[] { 49.9, 0.9 }, new[] { 50.5, 0.5 } };
+                foreach (double[] p in pins)
+                    addIn.Map.AddPushpin(addIn.Map.GetLocation(p[0], p[1]), "Pin");
+                ParameterModel pm = ShapeController.PM;
+                pm.BoundarySource = BoundaryDlg.SOURCE_ALL;
+                pm.BoundaryUseShapes = false;
+                pm.BoundaryExtend = true;
+                pm.BoundaryDistance = 1.0;
+                addIn.Invoke("Boundary");
+
+                Shape hull = (Shape)addIn.Map.Shapes.Cast<object>().Single();
+                Assert.True(addIn.Selected.ContainsKey(hull.Name));
+                Location[] v = ((object[])hull.Vertices).Cast<Location>().ToArray();
+                Assert.Equal(5, v.Length);
+                // each corner lies a mile or more out from the pushpins
+                foreach (Location l in v)
+                    foreach (double[] p in pins)
+                        Assert.True(new MPCoord(l).Distance(new MPCoord(p[0], p[1])) >= 0.999);
+                Recordset rs = addIn.Map.DataSets.Cast<DataSet>().Single().QueryShape(hull);
+                int inside = 0;
+                for (rs.MoveFirst(); !rs.EOF; rs.MoveNext())
+                    inside++;
+                Assert.Equal(5, inside);
+            }
+        }
+
+        static AddIn TwoSquares()
+        {
+            AddIn addIn = new AddIn();
+            addIn.Select(addIn.AddShape("A", 0, 0, 2, 0, 2, 2, 0, 2));
+            addIn.Select(addIn.AddShape("B", 1, 1, 3, 1, 3, 3, 1, 3));
+            return addIn;
+        }
+
+        static string[] Corners(Shape shape)
+        {
+            return ((object[])shape.Vertices).Cast<Location>()
+                .Select(l => Math.Round(l.Latitude, 1) + "," + Math.Round(l.Longitude, 1))
+                .Distinct().OrderBy(t => t).ToArray();
+        }
+
+        [Fact]
+        public void UnionOfTwoOverlappingSquares()
+        {
+            using (AddIn addIn = TwoSquares())
+            {
+                addIn.Invoke("Union");
+                Shape union = (Shape)addIn.Map.Shapes.Cast<object>().Single();
+                Assert.Equal(new[] { union.Name }, addIn.Selected.Keys.Cast<string>());
+                Assert.Equal(new[] { "0,0", "0,2", "1,2", "1,3", "2,0", "2,1", "3,1", "3,3" }, Corners(union));
+            }
+        }
+
+        [Fact]
+        public void IntersectionOfTwoOverlappingSquares()
+        {
+            using (AddIn addIn = TwoSquares())
+            {
+                addIn.Invoke("Intersect");
+                Assert.Equal(3, addIn.Map.Shapes.Count);
+                Shape piece = addIn.Map.Shapes.Cast<Shape>().Last();
+                Assert.Equal(new[] { "1,1", "1,2", "2,1", "2,2" }, Corners(piece));
+                Assert.Equal(3, addIn.Selected.Count);
+                Assert.True(addIn.Selected.ContainsKey(piece.Name));
+            }
+        }
+
+        [Fact]
+        public void SimplifyDropsARedundantPoint()
+        {
+            using (AddIn addIn = new AddIn())
+            {
+                Shape shape = addIn.AddShape("S", 0, 0, 0, 1, 0, 2, 2, 2, 2, 0);
+                addIn.Select(shape);
+                ShapeController.PM.SimplifyTolerance = 0.1;
+                addIn.Invoke("Simplify");
+                Assert.Equal(new[] { "0,0", "0,2", "2,0", "2,2" }, Corners(shape));
+                Assert.Contains("PriroMex: Simplify", addIn.Dialogs);
+            }
+        }
     }
 }

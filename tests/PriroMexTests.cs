@@ -97,6 +97,7 @@ namespace Tests
             kv = new KeyVerifier();
             Assert.Equal(0, kv.DaysLeft);
             Assert.True(kv.Expired);
+            Licence.Reset();
         }
 
         [Fact]
@@ -110,6 +111,7 @@ namespace Tests
             Assert.Equal(11, kv.DaysLeft);
             Assert.False(kv.Expired);
             Assert.Equal(11, new KeyVerifier().DaysLeft);
+            Licence.Reset();
         }
     }
 

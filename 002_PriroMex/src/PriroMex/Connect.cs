@@ -15,6 +15,7 @@ namespace PriroMex
     public class Connect
     {
         private ParameterModel myPM;
+        private bool bConnected;
 
         public void OnConnection(object Application, int ConnectMode, object AddInInst, ref Array custom)
         {
@@ -35,6 +36,7 @@ namespace PriroMex
             ShapeController.ActiveMap = ShapeController.MapPointApp.ActiveMap;
             ShapeController.PM = myPM;
             ShapeController.SelectedShapes = new Hashtable();
+            bConnected = true;
 
             MapPoint.Application app = ShapeController.MapPointApp;
             app.AddCommand("PriroMex: Select / Deselect Shape", "SelectShape", this);
@@ -49,7 +51,7 @@ namespace PriroMex
 
         public void OnDisconnection(int RemoveMode, ref Array custom)
         {
-            if (ShapeController.ActiveMap == null)
+            if (!bConnected)
                 return;
             DeselectAll();
             myPM.SaveSettings();
