@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Interop.MapPoint;
 using PriroMex;
@@ -18,7 +19,8 @@ namespace Tests
         public readonly Connect Connect = new Connect();
         public readonly List<string> Dialogs = new List<string>();
         public Func<Form, bool> Answer = delegate { return false; };
-        readonly Timer timer = new Timer { Interval = 50 };
+        readonly Thread user;
+        volatile bool done;
 
         public AddIn() : this(true) { }
 
@@ -26,8 +28,13 @@ namespace Tests
         {
             if (freshTrial)
                 Licence.Reset();
-            timer.Tick += delegate { AnswerDialogs(); };
-            timer.Start();
+            user = new Thread(delegate()
+            {
+                for (; !done; Thread.Sleep(50))
+                    AnswerDialogs();
+            });
+            user.IsBackground = true;
+            user.Start();
             Array custom = new object[0];
             Connect.OnConnection(App, 0, null, ref custom);
         }
@@ -40,7 +47,7 @@ namespace Tests
         {
             Array custom = new object[0];
             Connect.OnDisconnection(0, ref custom);
-            timer.Dispose();
+            done = true;
             Licence.Reset();
         }
 
@@ -82,7 +89,8 @@ namespace Tests
             return Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ext);
         }
 
-        // the user: continues the trial, takes each dialog's OK and answers Yes to each question
+        // the user: continues the trial, takes each dialog's OK and answers Yes to each question,
+        // on the dialog's own thread
         void AnswerDialogs()
         {
             List<Form> forms = new List<Form>();
@@ -95,13 +103,27 @@ namespace Tests
             {
                 return;
             }
-            foreach (Form f in forms)
+            foreach (Form form in forms)
             {
-                if (!f.Modal || !f.Visible)
-                    continue;
+                Form f = form;
+                try
+                {
+                    f.BeginInvoke((MethodInvoker)delegate { AnswerDialog(f); });
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+        }
+
+        void AnswerDialog(Form f)
+        {
+            if (f.IsDisposed || !f.Modal || !f.Visible)
+                return;
+            lock (Dialogs)
                 Dialogs.Add(f.Text);
-                if (Answer(f))
-                    continue;
+            if (!Answer(f))
+            {
                 if (f is NagForm)
                     Click(f, "Continue Trial", "Cancel");
                 else if (f is ExportOptionsForm)

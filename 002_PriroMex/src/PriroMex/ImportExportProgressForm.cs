@@ -8,7 +8,7 @@ namespace PriroMex
     /// <summary>
     /// Progress window of an import or export, run on its own UI thread so the worker can keep
     /// going. Every call is safe from the worker thread, also before the window exists: the
-    /// window shows the latest state on each tick. Its Stop button stops the work.
+    /// window thread shows the latest state as it runs. Its Stop button stops the work.
     /// </summary>
     internal class ImportExportProgressForm
     {
@@ -94,15 +94,10 @@ namespace PriroMex
                 form.FormBorderStyle = FormBorderStyle.FixedDialog;
                 form.ControlBox = false;
 
-                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-                EventHandler update = delegate
+                form.Show();
+                // the window follows the latest state until the work is stopped
+                while (!_stopped)
                 {
-                    if (_stopped)
-                    {
-                        timer.Stop();
-                        form.Close();
-                        return;
-                    }
                     lock (_lock)
                     {
                         form.Text = _caption;
@@ -111,12 +106,10 @@ namespace PriroMex
                         bar.Maximum = Math.Max(1, _max);
                         bar.Value = Math.Max(0, Math.Min(bar.Maximum, _value));
                     }
-                };
-                timer.Tick += update;
-                form.Shown += update;
-                timer.Start();
-                Application.Run(form);
-                timer.Dispose();
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                form.Close();
             }
         }
     }
