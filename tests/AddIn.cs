@@ -84,6 +84,19 @@ namespace Tests
             return null;
         }
 
+        /// <summary>Exports through the Export command, with these choices in the export dialog.</summary>
+        public void Export(ExportType type, string file, bool allShapes, bool pushpins, bool closeShapes = true)
+        {
+            ParameterModel pm = ShapeController.PM;
+            pm.ExportExtensionIndex = type;
+            pm.DefaultExportFile = file;
+            pm.ExportAllShapes = allShapes;
+            pm.ExportPushpins = pushpins;
+            pm.ExportCloseAllShapes = closeShapes;
+            pm.CoordSystemTypeToUse = ParameterModel.CoordSysTypeEnum.GeographicWGS84;
+            Invoke("Export");
+        }
+
         public static string TempFile(string ext)
         {
             return Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ext);

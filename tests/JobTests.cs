@@ -23,7 +23,7 @@ namespace Tests
             return shapes;
         }
 
-        static List<string> PinsOf(Map map)
+        internal static List<string> PinsOf(Map map)
         {
             List<string> pins = new List<string>();
             foreach (DataSet ds in map.DataSets)
@@ -43,18 +43,6 @@ namespace Tests
             return addIn;
         }
 
-        static void ExportAs(AddIn addIn, ExportType type, string file, bool allShapes, bool pushpins)
-        {
-            ParameterModel pm = ShapeController.PM;
-            pm.ExportExtensionIndex = type;
-            pm.DefaultExportFile = file;
-            pm.ExportAllShapes = allShapes;
-            pm.ExportPushpins = pushpins;
-            pm.ExportCloseAllShapes = true;
-            pm.CoordSystemTypeToUse = ParameterModel.CoordSysTypeEnum.GeographicWGS84;
-            addIn.Invoke("Export");
-        }
-
         [Theory]
         [InlineData((int)ExportType.GML, ".gml")]
         [InlineData((int)ExportType.KML, ".kml")]
@@ -72,7 +60,7 @@ namespace Tests
                 Assert.Equal(new[] { "50.75,-2.75", "51.2,-2.2" }, PinsOf(addIn.Map));
                 foreach (Shape s in addIn.Map.Shapes)
                     addIn.Select(s);
-                ExportAs(addIn, type, file, false, false);
+                addIn.Export(type, file, false, false);
                 Assert.DoesNotContain("PriroMex: Export Error", addIn.Dialogs);
             }
             if (type == ExportType.SHP)
@@ -102,7 +90,7 @@ namespace Tests
             using (AddIn addIn = ImportSample())
             {
                 addIn.Select(addIn.MapShape("Field"));
-                ExportAs(addIn, (ExportType)exportType, file, false, false);
+                addIn.Export((ExportType)exportType, file, false, false);
             }
             string page = File.ReadAllText(file);
             Assert.Contains(vertex, page);
@@ -114,7 +102,7 @@ namespace Tests
         {
             string file = AddIn.TempFile(".shp");
             using (AddIn addIn = ImportSample())
-                ExportAs(addIn, ExportType.SHP, file, true, true);
+                addIn.Export(ExportType.SHP, file, true, true);
             using (AddIn addIn = new AddIn())
             {
                 addIn.Connect.ImportFile(file);
@@ -147,7 +135,7 @@ namespace Tests
                 Console.SetOut(excel);
                 try
                 {
-                    ExportAs(addIn, ExportType.ExcelPushpin, "", false, false);
+                    addIn.Export(ExportType.ExcelPushpin, "", false, false);
                 }
                 finally
                 {
