@@ -85,7 +85,8 @@ namespace Tests
         }
 
         /// <summary>Exports through the Export command, with these choices in the export dialog.</summary>
-        public void Export(ExportType type, string file, bool allShapes, bool pushpins, bool closeShapes = true)
+        public void Export(ExportType type, string file, bool allShapes, bool pushpins, bool closeShapes = true,
+            ParameterModel.CoordSysTypeEnum coordSys = ParameterModel.CoordSysTypeEnum.GeographicWGS84)
         {
             ParameterModel pm = ShapeController.PM;
             pm.ExportExtensionIndex = type;
@@ -93,7 +94,7 @@ namespace Tests
             pm.ExportAllShapes = allShapes;
             pm.ExportPushpins = pushpins;
             pm.ExportCloseAllShapes = closeShapes;
-            pm.CoordSystemTypeToUse = ParameterModel.CoordSysTypeEnum.GeographicWGS84;
+            pm.CoordSystemTypeToUse = coordSys;
             Invoke("Export");
         }
 

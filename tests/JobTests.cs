@@ -81,6 +81,36 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ShapefileInUtmReadsBackThroughItsPrj()
+        {
+            string file = AddIn.TempFile(".shp");
+            List<string[]> original;
+            using (AddIn addIn = ImportSample())
+            {
+                original = ShapesOf(addIn.Map);
+                foreach (Shape s in addIn.Map.Shapes)
+                    addIn.Select(s);
+                ShapeController.PM.UTMZone = 30;
+                ShapeController.PM.UTMHemisphere = true;
+                ShapeController.PM.UTMDatum = OGRWrapper.DatumEnum.WGS84;
+                addIn.Export(ExportType.SHP, file, false, false, true, ParameterModel.CoordSysTypeEnum.UTM);
+            }
+            Assert.Contains("Transverse_Mercator", File.ReadAllText(Path.ChangeExtension(file, ".prj")));
+            using (BinaryReader shp = new BinaryReader(File.OpenRead(file)))
+            {
+                shp.BaseStream.Seek(36, SeekOrigin.Begin);
+                Assert.Equal(500000, shp.ReadDouble(), 3); // Xmin in metres: -3 degrees is the zone's central meridian
+            }
+            using (AddIn addIn = new AddIn())
+            {
+                addIn.Connect.ImportFile(file);
+                List<string[]> back = ShapesOf(addIn.Map);
+                foreach (string[] shape in original)
+                    Assert.Contains(back, b => b.SequenceEqual(shape));
+            }
+        }
+
         [Theory]
         [InlineData((int)ExportType.VirtualEarth, "new VELatLong(50.5,-2.5), ", "shape.SetFillColor(new VEColor(0,255,0,")]
         [InlineData((int)ExportType.GoogleMaps, "new GLatLng(50.5,-2.5), ", "\"#00FF00\"")]
