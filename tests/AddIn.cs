@@ -59,13 +59,19 @@ namespace Tests
                     cmd.Target.GetType().GetMethod(methodName).Invoke(cmd.Target, null);
         }
 
-        public Shape AddShape(string name, params double[] latLon)
+        /// <summary>The closed ring through the given latitude, longitude pairs.</summary>
+        public static Location[] Ring(Map map, params double[] latLon)
         {
             Location[] ring = new Location[latLon.Length / 2 + 1];
             for (int i = 0; i < latLon.Length / 2; i++)
-                ring[i] = Map.GetLocation(latLon[2 * i], latLon[2 * i + 1]);
+                ring[i] = map.GetLocation(latLon[2 * i], latLon[2 * i + 1]);
             ring[ring.Length - 1] = ring[0];
-            Shape shape = Map.Shapes.AddPolyline(ring);
+            return ring;
+        }
+
+        public Shape AddShape(string name, params double[] latLon)
+        {
+            Shape shape = Map.Shapes.AddPolyline(Ring(Map, latLon));
             shape.Name = name;
             return shape;
         }

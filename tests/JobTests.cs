@@ -12,15 +12,18 @@ namespace Tests
     {
         static readonly string SampleGml = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.gml");
 
-        // the distinct vertices of each shape on the map, as "lat,lon" rounded to 1e-6
+        // the distinct vertices of a shape, sorted, as "lat,lon" rounded to the given digits
+        static string[] Corners(Shape shape, int digits = 1)
+        {
+            return ((object[])shape.Vertices).Cast<Location>()
+                .Select(l => Math.Round(l.Latitude, digits) + "," + Math.Round(l.Longitude, digits))
+                .Distinct().OrderBy(t => t).ToArray();
+        }
+
+        // the corners of each shape on the map, rounded to 1e-6
         static List<string[]> ShapesOf(Map map)
         {
-            List<string[]> shapes = new List<string[]>();
-            foreach (Shape s in map.Shapes)
-                shapes.Add(((object[])s.Vertices).Cast<Location>()
-                    .Select(l => Math.Round(l.Latitude, 6) + "," + Math.Round(l.Longitude, 6))
-                    .Distinct().OrderBy(t => t).ToArray());
-            return shapes;
+            return map.Shapes.Cast<Shape>().Select(s => Corners(s, 6)).ToList();
         }
 
         internal static List<string> PinsOf(Map map)
@@ -219,13 +222,6 @@ namespace Tests
             addIn.Select(addIn.AddShape("A", 0, 0, 2, 0, 2, 2, 0, 2));
             addIn.Select(addIn.AddShape("B", 1, 1, 3, 1, 3, 3, 1, 3));
             return addIn;
-        }
-
-        static string[] Corners(Shape shape)
-        {
-            return ((object[])shape.Vertices).Cast<Location>()
-                .Select(l => Math.Round(l.Latitude, 1) + "," + Math.Round(l.Longitude, 1))
-                .Distinct().OrderBy(t => t).ToArray();
         }
 
         [Fact]

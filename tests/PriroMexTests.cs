@@ -117,29 +117,20 @@ namespace Tests
 
     public class ShapeControllerTests
     {
-        static Location[] Ring(Map map, params double[] latLon)
-        {
-            Location[] ring = new Location[latLon.Length / 2 + 1];
-            for (int i = 0; i < latLon.Length / 2; i++)
-                ring[i] = map.GetLocation(latLon[2 * i], latLon[2 * i + 1]);
-            ring[ring.Length - 1] = ring[0];
-            return ring;
-        }
-
         [Fact]
         public void NamesAreNeverOnesAlreadyOnTheMap()
         {
             Map map = new Application().ActiveMap;
             ShapeController.ActiveMap = map;
             for (int i = 1; i <= 40; i++)
-                map.Shapes.AddPolyline(Ring(map, 0, 0, 1, 1, 0, 1)).Name = "MPSS" + i;
+                map.Shapes.AddPolyline(AddIn.Ring(map, 0, 0, 1, 1, 0, 1)).Name = "MPSS" + i;
             string made = ShapeController.NameFactory.CreateNewName();
             foreach (Shape s in map.Shapes)
                 Assert.NotEqual(made, s.Name);
 
-            Shape first = map.Shapes.AddPolyline(Ring(map, 0, 0, 1, 1, 0, 1));
+            Shape first = map.Shapes.AddPolyline(AddIn.Ring(map, 0, 0, 1, 1, 0, 1));
             first.Name = "Field";
-            Shape second = map.Shapes.AddPolyline(Ring(map, 2, 2, 3, 3, 2, 3));
+            Shape second = map.Shapes.AddPolyline(AddIn.Ring(map, 2, 2, 3, 3, 2, 3));
             second.Name = "Field";
             MPShape wrapped = new MPShape(second, new ParameterModel());
             Assert.NotEqual("Field", wrapped.Name);
@@ -153,7 +144,7 @@ namespace Tests
             Map map = new Application().ActiveMap;
             Assert.False(ShapeController.IsShapeUsable(map.Shapes.AddLine(map.GetLocation(0, 0), map.GetLocation(1, 1))));
             Assert.True(ShapeController.IsShapeUsable(map.Shapes.AddPolyline(new[] { map.GetLocation(0, 0), map.GetLocation(1, 1), map.GetLocation(1, 2) })));
-            Assert.True(ShapeController.IsShapeUsable(map.Shapes.AddPolyline(Ring(map, 0, 0, 1, 1, 0, 1))));
+            Assert.True(ShapeController.IsShapeUsable(map.Shapes.AddPolyline(AddIn.Ring(map, 0, 0, 1, 1, 0, 1))));
         }
     }
 }

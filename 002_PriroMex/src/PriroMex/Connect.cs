@@ -14,12 +14,11 @@ namespace PriroMex
     /// </summary>
     public class Connect
     {
-        private ParameterModel myPM;
         private bool bConnected;
 
         public void OnConnection(object Application, int ConnectMode, object AddInInst, ref Array custom)
         {
-            myPM = new ParameterModel();
+            ParameterModel pm = new ParameterModel();
             bool bLicensed;
             try
             {
@@ -34,7 +33,7 @@ namespace PriroMex
 
             ShapeController.MapPointApp = (MapPoint.Application)Application;
             ShapeController.ActiveMap = ShapeController.MapPointApp.ActiveMap;
-            ShapeController.PM = myPM;
+            ShapeController.PM = pm;
             ShapeController.SelectedShapes = new Hashtable();
             bConnected = true;
 
@@ -54,7 +53,12 @@ namespace PriroMex
             if (!bConnected)
                 return;
             DeselectAll();
-            myPM.SaveSettings();
+            PM.SaveSettings();
+        }
+
+        private static ParameterModel PM
+        {
+            get { return ShapeController.PM; }
         }
 
         private static Map ActiveMap
@@ -102,7 +106,7 @@ namespace PriroMex
                     SelectedShapes.Remove(mp.Name);
                     return;
                 }
-                mp = new MPShape(oShp, myPM);
+                mp = new MPShape(oShp, PM);
                 SelectedShapes.Add(mp.Name, mp);
             });
         }
@@ -124,7 +128,7 @@ namespace PriroMex
                 using (OpenFileDialog openDialog = new OpenFileDialog())
                 {
                     openDialog.Filter = ImportExportFactory.ImportFileSpec;
-                    openDialog.InitialDirectory = myPM.DefaultDirectory;
+                    openDialog.InitialDirectory = PM.DefaultDirectory;
                     if (openDialog.ShowDialog() == DialogResult.OK)
                         ImportFile(openDialog.FileName);
                 }
@@ -133,7 +137,7 @@ namespace PriroMex
 
         internal void ImportFile(string sFile)
         {
-            IImportExport ie = ImportExportFactory.Create(Path.GetExtension(sFile), ActiveMap, myPM);
+            IImportExport ie = ImportExportFactory.Create(Path.GetExtension(sFile), ActiveMap, PM);
             if (!ie.CanImport())
             {
                 MessageBox.Show(null, "PriroMex cannot import" + ie.FormatName + ".", "PriroMex: Import",
@@ -147,16 +151,16 @@ namespace PriroMex
         {
             Run("Export", delegate
             {
-                using (ExportOptionsForm form = new ExportOptionsForm(myPM))
+                using (ExportOptionsForm form = new ExportOptionsForm(PM))
                 {
                     if (form.ShowDialog() != DialogResult.OK)
                         return;
-                    IImportExport ie = ImportExportFactory.CreateExport(form.TypeIndex, ActiveMap, myPM);
+                    IImportExport ie = ImportExportFactory.CreateExport(form.TypeIndex, ActiveMap, PM);
                     if (form.ExportAllShapes)
                         ie.ExportAllShapes(form.FileName, SelectedShapes, ActiveMap, form.ExportPushpins);
                     else
                         ie.Export(form.FileName, SelectedShapes, ActiveMap);
-                    myPM.SaveSettings();
+                    PM.SaveSettings();
                 }
             });
         }
@@ -165,7 +169,7 @@ namespace PriroMex
         {
             Run("Boundary Shape", delegate
             {
-                using (BoundaryDlg dlg = new BoundaryDlg(myPM, ActiveMap, SelectedShapes))
+                using (BoundaryDlg dlg = new BoundaryDlg(PM, ActiveMap, SelectedShapes))
                 {
                     dlg.ShowDialog();
                     if (dlg.CalculatedHull != null)
@@ -233,7 +237,7 @@ namespace PriroMex
                     MPShape mp = piece;
                     if (mp == shapes[0] || mp == shapes[1])
                     {
-                        mp = new MPShape(myPM);
+                        mp = new MPShape(PM);
                         mp.CopyShape(piece);
                     }
                     PlotAndSelect(mp);
@@ -249,7 +253,7 @@ namespace PriroMex
                 foreach (MPShape mp in DigitizeSelected())
                 {
                     int nBefore = mp.NumberOfCoords;
-                    int nAfter = mp.CalcSimplify(myPM.SimplifyTolerance, bMiles);
+                    int nAfter = mp.CalcSimplify(PM.SimplifyTolerance, bMiles);
                     if (MessageBox.Show(null, "Simplifying " + mp.Name + " reduces its points from " + nBefore +
                         " to " + nAfter + ". Keep the simplified shape?", "PriroMex: Simplify",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
