@@ -26,26 +26,20 @@ namespace FlatDatabase
             try
             {
                 byte[] data = System.IO.File.ReadAllBytes(Path.ChangeExtension(shpFileName, ".dbf"));
-                uint recordCount = BitConverter.ToUInt32(data, 4);
-                int headerLength = BitConverter.ToUInt16(data, 8);
-                int recordLength = BitConverter.ToUInt16(data, 10);
+                DBase.DBF_FILEHEADER_3 header = DBase.File.ReadStruct<DBase.DBF_FILEHEADER_3>(data, 0);
 
-                List<string> names = new List<string>();
-                List<int> lengths = new List<int>();
-                for (int pos = 32; pos + 32 <= headerLength && data[pos] != 0x0D; pos += 32)
-                {
-                    names.Add(DBase.File.Ansi.GetString(data, pos, 11).TrimEnd('\0'));
-                    lengths.Add(data[pos + 16]);
-                }
+                List<DBase.DBF_FILEFIELD_3> fields = new List<DBase.DBF_FILEFIELD_3>();
+                for (int pos = 32; pos + 32 <= header.headerlength && data[pos] != 0x0D; pos += 32)
+                    fields.Add(DBase.File.ReadStruct<DBase.DBF_FILEFIELD_3>(data, pos));
 
-                for (uint rec = 0; rec < recordCount; rec++)
+                for (uint rec = 0; rec < header.recordcount; rec++)
                 {
-                    int offset = headerLength + (int)rec * recordLength + 1;
+                    int offset = header.headerlength + (int)rec * header.recordlength + 1;
                     List<string> lines = new List<string>();
-                    for (int i = 0; i < names.Count; i++)
+                    foreach (DBase.DBF_FILEFIELD_3 field in fields)
                     {
-                        lines.Add(names[i] + ": " + DBase.File.Ansi.GetString(data, offset, lengths[i]).Trim());
-                        offset += lengths[i];
+                        lines.Add(field.title + ": " + DBase.File.Ansi.GetString(data, offset, field.length).Trim());
+                        offset += field.length;
                     }
                     _memos.Add(string.Join("\r\n", lines.ToArray()));
                 }

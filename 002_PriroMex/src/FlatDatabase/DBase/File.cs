@@ -150,5 +150,21 @@ namespace FlatDatabase.DBase
             }
             _stream.Write(bytes, 0, bytes.Length);
         }
+
+        // the struct laid out at offset in data, as WriteStruct writes it
+        internal static T ReadStruct<T>(byte[] data, int offset)
+        {
+            if (offset < 0 || offset + Marshal.SizeOf(typeof(T)) > data.Length)
+                throw new EndOfStreamException();
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject() + offset, typeof(T));
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
     }
 }
