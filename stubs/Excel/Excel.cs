@@ -34,7 +34,6 @@ namespace Microsoft.Office.Interop.Excel
     public class Workbooks
     {
         private readonly Application _app;
-        private readonly List<Workbook> _books = new List<Workbook>();
 
         internal Workbooks(Application app)
         {
@@ -43,9 +42,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public Workbook Add(object Template)
         {
-            Workbook book = new Workbook(_app);
-            _books.Add(book);
-            return book;
+            return new Workbook(_app);
         }
     }
 

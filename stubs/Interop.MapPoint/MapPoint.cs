@@ -10,7 +10,7 @@ namespace Interop.MapPoint
 {
     public enum GeoShapeType { geoShapePolyline, geoShapeFreeform, geoShapeAutoShape, geoLine, geoShapeCircle }
 
-    public enum GeoAutoShapeType { geoAutoShapeRectangle = 1, geoAutoShapeOval = 9, geoAutoShapeRadius = 1009 }
+    public enum GeoAutoShapeType { geoAutoShapeRectangle = 1, geoAutoShapeOval = 9 }
 
     public enum GeoUnits { geoMiles = 0, geoKm = 1, geoKilometers = geoKm }
 
