@@ -123,6 +123,24 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void BoundaryKeepsTheCornerDueNorthOfTheLastPoint()
+        {
+            using (AddIn addIn = new AddIn())
+            {
+                addIn.Select(addIn.AddShape("Meadow", 53.1, -1, 53.1, -0.9, 53, -0.9, 53, -1));
+                addIn.Map.AddPushpin(addIn.Map.GetLocation(53.05, 0), "Pin");
+                ShapeController.PM.BoundarySource = BoundaryDlg.SOURCE_ALL;
+                ShapeController.PM.BoundaryUseShapes = true;
+                ShapeController.PM.BoundaryExtend = false;
+                addIn.Invoke("Boundary");
+
+                Shape hull = addIn.Map.Shapes.Cast<Shape>().Single(s => s.Name != "Meadow");
+                Assert.Equal(new[] { "53,-0.9", "53,-1", "53.05,0", "53.1,-0.9", "53.1,-1" },
+                    Vertices(hull).Select(l => l.Latitude + "," + l.Longitude).Distinct().OrderBy(c => c));
+            }
+        }
+
         static T Find<T>(Control form, string name) where T : Control
         {
             return (T)AddIn.All(form).Single(c => c.Name == name);

@@ -1484,8 +1484,9 @@ namespace PriroMex
                     {
                         double brg = cd.Bearing(myCoords[j]);
                         // Gift wrapping: the next hull point has the smallest bearing greater than
-                        // brgPrev. This turns steadily clockwise from north.
-                        if (brg > brgPrev && brg < lfBrg2)
+                        // brgPrev. This turns steadily clockwise from north. The start point due north
+                        // (bearing 0) closes the walk.
+                        if ((brg > brgPrev || (j == idx && brg == 0)) && brg < lfBrg2)
                         {
                             lfBrg2 = brg;
                             idxNext = j;
