@@ -67,10 +67,13 @@ namespace PriroMex
             return _stopped;
         }
 
-        // stops the work and closes the window; may be called more than once
+        // stops the work and closes the window; may be called more than once. From the worker it
+        // returns once the window has gone, so that no message box is drawn while it closes
         internal void Stop()
         {
             _stopped = true;
+            if (Thread.CurrentThread != _thread)
+                _thread.Join();
         }
 
         internal void WaitUntilThreadHasStopped()
