@@ -104,9 +104,21 @@ namespace Tests
             Invoke("Export");
         }
 
+        // the files of one test run, in a directory that the next run clears first
+        static readonly string tempDir = NewTempDir();
+
+        static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "PriroMexTests");
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
         public static string TempFile(string ext)
         {
-            return Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ext);
+            return Path.Combine(tempDir, Path.GetRandomFileName() + ext);
         }
 
         // the user: continues the trial, takes each dialog's OK and answers Yes to each question,

@@ -9,7 +9,7 @@ namespace Tests
         [Fact]
         public void TableWrittenByFileReadsBackByRecord()
         {
-            string shp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".shp");
+            string shp = AddIn.TempFile(".shp");
             ColumnInfo name = new ColumnInfo { Name = "NAME", DataType = typeof(string), Length = 10 };
             ColumnInfo note = new ColumnInfo { Name = "NOTE", DataType = typeof(string), Length = 20 };
             FlatDatabase.DBase.File dbFile = new FlatDatabase.DBase.File();
@@ -40,7 +40,7 @@ namespace Tests
         {
             DBFReader reader = new DBFReader();
             Assert.Equal("", reader.FetchMemo(0));
-            reader.OpenSHP(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".shp"));
+            reader.OpenSHP(AddIn.TempFile(".shp"));
             Assert.Equal("", reader.FetchMemo(0));
         }
     }

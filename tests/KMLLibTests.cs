@@ -36,7 +36,7 @@ namespace Tests
         [Fact]
         public void KmlWrittenByTheExporterReadsBack()
         {
-            string file = Path.GetTempFileName();
+            string file = AddIn.TempFile(".kml");
             WriteSample(new KMLExporter(), file);
 
             KMLImporter import = new KMLImporter();
@@ -63,7 +63,7 @@ namespace Tests
         [Fact]
         public void StyleMapIdResolvesToItsNormalStyle()
         {
-            string file = Path.GetTempFileName();
+            string file = AddIn.TempFile(".kml");
             File.WriteAllText(file, "<kml xmlns=\"http://earth.google.com/kml/2.2\"><Document>" +
                 "<Style id=\"blue\"><LineStyle><color>ffff0000</color></LineStyle></Style>" +
                 "<StyleMap id=\"map\"><Pair><key>normal</key><styleUrl>#blue</styleUrl></Pair></StyleMap>" +
@@ -77,7 +77,7 @@ namespace Tests
         [Fact]
         public void GoogleMapsPageHoldsTheShapesAndColours()
         {
-            string file = Path.GetTempFileName();
+            string file = AddIn.TempFile(".html");
             WriteSample(new GoogleMapExporter("KEY"), file);
             string page = File.ReadAllText(file);
             Assert.Contains("addMarker(52.5, -1.25, \"first\");", page);
@@ -88,7 +88,7 @@ namespace Tests
         [Fact]
         public void VirtualEarthPageHoldsTheShapesAndColours()
         {
-            string file = Path.GetTempFileName();
+            string file = AddIn.TempFile(".html");
             WriteSample(new VirtualEarthExporter(), file);
             string page = File.ReadAllText(file);
             Assert.Contains("new VEShape(VEShapeType.Pushpin, new VELatLong(-3.75,2.5) );", page);

@@ -34,7 +34,7 @@ namespace Tests
         public void EsriPrjAndMapInfoCoordSysReadBack()
         {
             Projection utm = new Projection(30, true, DatumEnum.WGS84);
-            string prj = Path.GetTempFileName();
+            string prj = AddIn.TempFile(".prj");
             utm.SaveProjectionToESRI(prj);
             Projection fromPrj = new Projection();
             fromPrj.CreateProjectionFromESRI(prj);
