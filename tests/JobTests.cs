@@ -10,7 +10,7 @@ namespace Tests
 {
     public class JobTests
     {
-        static readonly string SampleGml = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.gml");
+        static readonly string SampleGml = Path.Combine(Path.GetDirectoryName(typeof(JobTests).Assembly.Location), "sample.gml");
 
         // the distinct vertices of a shape, sorted, as "lat,lon" rounded to the given digits
         static string[] Corners(Shape shape, int digits = 1)
