@@ -1,5 +1,8 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using KMLLib;
 using Xunit;
 
@@ -23,6 +26,7 @@ namespace Tests
         static void WriteSample(ExportInterface export, string file)
         {
             KMLStyle red = MakeStyle("red", Color.FromArgb(255, 255, 0, 0), Color.FromArgb(128, 0, 0, 255));
+            red.Icon.SetHotSpot(0.5, 0.25, HotSpotUnitsEnum.Fraction, HotSpotUnitsEnum.Fraction);
             export.AddStyle(red);
             export.CreateFile(file, false);
             export.SetCamera(52.5, -1.25);
@@ -30,6 +34,7 @@ namespace Tests
             export.WritePoint("p2", new KMLCoord(2.5, -3.75), "Pin two", null);
             export.WriteLine("l1", new[] { new KMLCoord(0, 0), new KMLCoord(1, 1) }, "Road", red);
             export.WritePolygon("g1", Square, "Field", red);
+            export.WriteLine("l2", new[] { new KMLCoord(2, 2), new KMLCoord(3, 3) }, "Track", null);
             export.CloseFile();
         }
 
@@ -37,14 +42,24 @@ namespace Tests
         public void KmlWrittenByTheExporterReadsBack()
         {
             string file = AddIn.TempFile(".kml");
-            WriteSample(new KMLExporter(), file);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                WriteSample(new KMLExporter(), file);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             KMLImporter import = new KMLImporter();
             Assert.True(import.OpenFile(file));
             Assert.True(import.LoadData());
             Assert.Equal(52.5, import.CameraLatitude);
             Assert.Equal(-1.25, import.CameraLongitude);
-            Assert.Equal(4, import.Shapes.Count);
+            Assert.Equal(5, import.Shapes.Count);
+            Assert.Equal(0.5, import.Style("red").Icon.HotSpot_X);
 
             KMLPoint pin = (KMLPoint)import.Shape("p2");
             Assert.Equal("Pin two", pin.Name);
@@ -63,14 +78,17 @@ namespace Tests
         [Fact]
         public void StyleMapIdResolvesToItsNormalStyle()
         {
+            // a style map without an id is passed over; a network link back to the file is not read again
             string file = AddIn.TempFile(".kml");
             File.WriteAllText(file, "<kml xmlns=\"http://earth.google.com/kml/2.2\"><Document>" +
                 "<Style id=\"blue\"><LineStyle><color>ffff0000</color></LineStyle></Style>" +
+                "<StyleMap><Pair><key>normal</key><styleUrl>#blue</styleUrl></Pair></StyleMap>" +
                 "<StyleMap id=\"map\"><Pair><key>normal</key><styleUrl>#blue</styleUrl></Pair></StyleMap>" +
+                "<NetworkLink><Link><href>" + file + "</href></Link></NetworkLink>" +
                 "</Document></kml>");
             KMLImporter import = new KMLImporter();
             import.OpenFile(file);
-            import.LoadData();
+            Assert.True(Task.Run(() => import.LoadData()).Wait(10000));
             Assert.Equal(Color.Blue.ToArgb(), import.Style("map").Line.ColorLine.ToArgb());
         }
 
@@ -83,6 +101,7 @@ namespace Tests
             Assert.Contains("addMarker(52.5, -1.25, \"first\");", page);
             Assert.Contains("new GPolyline( [new GLatLng(0,0), new GLatLng(1,1) ], \"#FF0000\", 3, 1);", page);
             Assert.Contains("new GLatLng(52.25,-1.5) ], \"#FF0000\", 3, 1, \"#0000FF\", 0.5", page);
+            Assert.Contains("new GLatLng(3,3) ], undefined, undefined, undefined);", page);
         }
 
         [Fact]

@@ -226,27 +226,31 @@ namespace KMLLib
             }
             
             // Arguments to GPolyline are positional (points, colour, weight, opacity), so a
-            // separator is written even when a value is missing.
+            // missing value is written as undefined, which keeps the map's default.
             myWriter.Write("new GLatLng({0},{1}) ], ", cd[cd.Length-1].Latitude.ToString(ciFormat), cd[cd.Length - 1].Longitude.ToString(ciFormat));
 
             // Add in style stuff directly here
-            if (style.Line.ColorSet)
+            if (style != null && style.Line.ColorSet)
                 myWriter.Write(CreateColorString(style.Line.ColorLine));
+            else
+                myWriter.Write("undefined");
 
             myWriter.Write(", ");
 
-            if (style.Line.WidthSet)
+            if (style != null && style.Line.WidthSet)
                 myWriter.Write("{0}, ", style.Line.Width);
             else
-                myWriter.Write(", ");
+                myWriter.Write("undefined, ");
 
-            if (style.Line.ColorSet)
+            if (style != null && style.Line.ColorSet)
             {
                 // Alpha 0..255 is scaled to an opacity of 0..1. For example, A=128 gives about
                 // 0.502.
                 double fAlpha = (float)style.Line.ColorLine.A / 255d;
                 myWriter.Write("{0}", fAlpha.ToString(ciFormat));
             }
+            else
+                myWriter.Write("undefined");
 
             myWriter.WriteLine(");");
 
@@ -283,21 +287,25 @@ namespace KMLLib
             myWriter.Write("new GLatLng({0},{1}) ], ", cd[cd.Length-1].Latitude.ToString(ciFormat), cd[cd.Length - 1].Longitude.ToString(ciFormat));
 
             // Add in style stuff directly here
-            if (style.Line.ColorSet)
+            if (style != null && style.Line.ColorSet)
                 myWriter.Write(CreateColorString(style.Line.ColorLine));
+            else
+                myWriter.Write("undefined");
 
             myWriter.Write(", ");
 
-            if (style.Line.WidthSet)
+            if (style != null && style.Line.WidthSet)
                 myWriter.Write("{0}, ", style.Line.Width);
             else
-                myWriter.Write(", ");
+                myWriter.Write("undefined, ");
 
-            if (style.Line.ColorSet)
+            if (style != null && style.Line.ColorSet)
                 myWriter.Write("{0}", ((float) style.Line.ColorLine.A / 255d).ToString(ciFormat));
+            else
+                myWriter.Write("undefined");
 
             // Now the real test
-            if (style.Poly.ColorSet && style.Poly.FillSet && style.Poly.Fill)
+            if (style != null && style.Poly.ColorSet && style.Poly.FillSet && style.Poly.Fill)
                 myWriter.WriteLine(", {0}, {1} );", CreateColorString(style.Poly.ColorPoly), ((float)style.Poly.ColorPoly.A / 255d).ToString(ciFormat));
             else
                 myWriter.WriteLine(", \"#FFFFFF\", 0.0); "); 

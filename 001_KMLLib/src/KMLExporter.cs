@@ -73,8 +73,7 @@ namespace KMLLib {
         /// <param name="val"></param>
         //---------------------------------------------------------------------
         private void WriteAttribute(string lbl, double val) {
-            // Uses the current culture, so a comma decimal separator is possible on some locales.
-            myWriter.WriteAttributeString(lbl, Convert.ToString(val));
+            myWriter.WriteAttributeString(lbl, Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture));
         }
         //---------------------------------------------------------------------
         /// <summary>

@@ -82,6 +82,8 @@ namespace KMLLib
 
         // Queue of URLs to Scan!
         private Queue sqListOfURLs;
+        // every file read or queued, so a network link back to one is not read again
+        private ArrayList slURLsSeen;
         #endregion
 
         #region public readonly properties
@@ -126,6 +128,8 @@ namespace KMLLib
                 settings.IgnoreWhitespace = true;
                 settings.IgnoreComments = true;
                 myReader = XmlReader.Create(fname, settings);
+                slURLsSeen = new ArrayList();
+                slURLsSeen.Add(fname);
 
                 myStyles = new Hashtable();
                 myStyleMap = new Hashtable();
@@ -203,40 +207,46 @@ namespace KMLLib
 
             do
             {
-                // Parse the file and display each of the nodes.
-                while (myReader.Read())
-                {
-                    nType = myReader.NodeType;
-                    switch (nType)
-                    {
-                        case XmlNodeType.Element:
-                            ProcessElement();
-                            if (myReader.IsEmptyElement)
-                            {
-                                // fake an End element
-                                ProcessEndElement();
-                            }
-                            break;
-                        case XmlNodeType.EndElement:
-                            ProcessEndElement();
-                            break;
-                        case XmlNodeType.Text:
-                        case XmlNodeType.CDATA:
-                            sThisValue = myReader.ReadContentAsString();
-                            ProcessEndElement();
-                            break;
-                        case XmlNodeType.Attribute:
-                            // ignore
-                            break;
-                    }
-                }
-                // close the current reader
                 try
                 {
-                    if (myReader != null)
-                        myReader.Close();
+                    // Parse the file and display each of the nodes.
+                    while (myReader.Read())
+                    {
+                        nType = myReader.NodeType;
+                        switch (nType)
+                        {
+                            case XmlNodeType.Element:
+                                ProcessElement();
+                                if (myReader.IsEmptyElement)
+                                {
+                                    // fake an End element
+                                    ProcessEndElement();
+                                }
+                                break;
+                            case XmlNodeType.EndElement:
+                                ProcessEndElement();
+                                break;
+                            case XmlNodeType.Text:
+                            case XmlNodeType.CDATA:
+                                sThisValue = myReader.ReadContentAsString();
+                                ProcessEndElement();
+                                break;
+                            case XmlNodeType.Attribute:
+                                // ignore
+                                break;
+                        }
+                    }
                 }
-                catch { }
+                finally
+                {
+                    // close the current reader
+                    try
+                    {
+                        if (myReader != null)
+                            myReader.Close();
+                    }
+                    catch { }
+                }
                 // free the memory associated with this reader
                 myReader = null;
 
@@ -245,8 +255,6 @@ namespace KMLLib
                 {
                     while ((myReader == null) && (sqListOfURLs.Count > 0))
                     {
-                        // no check to see if this queue has a unique set of URLS (i.e. no duplicate URLS)
-                        // couls be a problem in networkLinks recursion
                         sFile = sqListOfURLs.Dequeue() as string;
                         try
                         {
@@ -424,7 +432,7 @@ namespace KMLLib
                     bStyle = true;
                     break;
                 case "stylemap":
-                    sStyleMapName = myReader.GetAttribute("id").Trim();
+                    sStyleMapName = (myReader.GetAttribute("id") ?? "").Trim();
                     sStyleMapURL = "";
                     bStyleMap = true;
                     bStyleMapNormal = false;
@@ -680,8 +688,12 @@ namespace KMLLib
                 case "networklink":
                     if (bNetworkLink && (sItemURL.Length > 0))
                     {
-                        // queue this up
-                        sqListOfURLs.Enqueue(sItemURL);
+                        // queue this up, unless it has been read or queued already
+                        if (!slURLsSeen.Contains(sItemURL))
+                        {
+                            slURLsSeen.Add(sItemURL);
+                            sqListOfURLs.Enqueue(sItemURL);
+                        }
                         bNetworkLink = false;
                     }
                     break;

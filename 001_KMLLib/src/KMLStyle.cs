@@ -150,7 +150,7 @@ namespace KMLLib
                 if (_heading >= 360)
                     _heading %= 360;
                 else if (_heading < 0)
-                    _heading = 360 - (Math.Abs(_heading) % 360);
+                    _heading = (360 - (Math.Abs(_heading) % 360)) % 360;
                 
                 bHeadingSet = true;
             }
