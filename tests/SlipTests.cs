@@ -87,6 +87,55 @@ namespace Tests
             }
         }
 
+        static void BigEndian(BinaryWriter w, int value)
+        {
+            w.Write(System.Net.IPAddress.HostToNetworkOrder(value));
+        }
+
+        [Fact]
+        public void ShpMultipatchWithZAndNoMeasuresReadsEachRecord()
+        {
+            string file = AddIn.TempFile(".shp");
+            File.WriteAllText(Path.ChangeExtension(file, ".prj"), "GEOGCS[\"GCS_WGS_1984\",DATUM[\"D_WGS_1984\"," +
+                "SPHEROID[\"WGS_1984\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"Degree\",0.0174532925199433]]");
+            using (BinaryWriter w = new BinaryWriter(File.Create(file)))
+            {
+                // two records of one ring of 4 points each, with the Z block and no M block
+                BigEndian(w, 9994);
+                for (int i = 0; i < 5; i++)
+                    BigEndian(w, 0);
+                BigEndian(w, 50 + 2 * (4 + 82));
+                w.Write(1000);
+                w.Write(31);
+                for (int i = 0; i < 8; i++)
+                    w.Write(0.0);
+                for (int r = 1; r <= 2; r++)
+                {
+                    BigEndian(w, r);
+                    BigEndian(w, 82);
+                    w.Write(31);
+                    for (int i = 0; i < 4; i++)
+                        w.Write(0.0);
+                    w.Write(1);
+                    w.Write(4);
+                    w.Write(0);
+                    w.Write(5);
+                    foreach (double[] xy in new[] { new[] { 0.0, 0 }, new[] { 1.0, 0 }, new[] { 1.0, 1 }, new[] { 0.0, 0 } })
+                    {
+                        w.Write(xy[0] + r);
+                        w.Write(xy[1] + 50);
+                    }
+                    for (int i = 0; i < 6; i++)
+                        w.Write(10.0);
+                }
+            }
+            using (AddIn addIn = new AddIn())
+            {
+                addIn.Connect.ImportFile(file);
+                Assert.Equal(new[] { 1.0, 2.0 }, addIn.Map.Shapes.Cast<Shape>().Select(s => Vertices(s)[0].Longitude));
+            }
+        }
+
         [Fact]
         public void KmlStylesStayWithTheirShapesWhenOneIsGone()
         {

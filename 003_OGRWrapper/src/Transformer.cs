@@ -19,8 +19,15 @@ namespace OGRWrapper
 			if (!dest.Initialized)
 				throw new NotInitializedException("Destination Projection has not been initialised");
 
-			//create the OGR Transformation
-			ctTransform = new OSGeo.OSR.CoordinateTransformation(src.OGRProjection, dest.OGRProjection);
+			//create the OGR Transformation; the binding throws when it cannot be built
+			try
+			{
+				ctTransform = new OSGeo.OSR.CoordinateTransformation(src.OGRProjection, dest.OGRProjection);
+			}
+			catch
+			{
+				ctTransform = null;
+			}
 			// A transformation that cannot be built is reported here rather than on the first
 			// Transform call.
 			if (ctTransform == null)

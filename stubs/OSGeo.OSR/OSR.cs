@@ -91,6 +91,8 @@ namespace OSGeo.OSR
         public CoordinateTransformation(SpatialReference src, SpatialReference dst)
         {
             _handle = Gdal.OCTNewCoordinateTransformation(src.Handle, dst.Handle);
+            if (_handle == IntPtr.Zero)
+                throw new ApplicationException("No transformation between these spatial references");
         }
 
         ~CoordinateTransformation() { Dispose(); }

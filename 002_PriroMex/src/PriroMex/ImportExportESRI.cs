@@ -64,6 +64,8 @@ namespace PriroMex
 		private double lfBoundingBoxXMin, lfBoundingBoxYMin, lfBoundingBoxXMax, lfBoundingBoxYMax, lfBoundingBoxZmin, lfBoundingBoxZmax, lfBoundingBoxMmin, lfBoundingBoxMmax;
 		private Stream m_SHPFileStream = null;
 		private BinaryReader m_SHPFileHandle = null;
+		// where the record being read ends: the Z and M blocks are optional
+		private long m_lRecordEnd;
 		DBFReader m_dbfReader = null;
 		ESRI_SHAPETYPE m_eShapeType;
 		OGRWrapper.Projection projMapPoint = null;
@@ -194,6 +196,7 @@ namespace PriroMex
 				// backwards.
 				if (numberOfBytesToTravel < 0)
 					numberOfBytesToTravel = 0;
+				m_lRecordEnd = m_SHPFileStream.Position + numberOfBytesToTravel;
 
 				switch (type)
 				{
@@ -285,7 +288,7 @@ namespace PriroMex
 			if (loc == null)
 				return;
 
-			for (int i=0; i < numExtraData; i++)
+			for (int i=0; i < numExtraData && m_SHPFileStream.Position < m_lRecordEnd; i++)
 				m_SHPFileHandle.ReadDouble();
 
 			// DBF records are 0-based, while shapefile record numbers start at 1.
@@ -321,10 +324,10 @@ namespace PriroMex
 					myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
 			}
 
-			// Skips the Z or M block: a min/max pair plus one value per point, for each extra
-			// dimension. For example, Z with 5 points skips 8 * 7 * 2 = 112 bytes.
+			// Skips the Z and M blocks, each a min/max pair plus one value per point, to the end of
+			// the record, as the M block is optional.
 			if (numExtraData > 0)
-				m_SHPFileStream.Seek(sizeof(double) * (numPoints + 2) * numExtraData, SeekOrigin.Current);
+				m_SHPFileStream.Seek(m_lRecordEnd, SeekOrigin.Begin);
 		}
 
 		// ------------------------------------------------------------------------------------------------------------
@@ -386,7 +389,7 @@ namespace PriroMex
 			}
 
 			if (numExtraData > 0)
-				m_SHPFileStream.Seek(sizeof(double) * (numPoints + 2) * numExtraData, SeekOrigin.Current);
+				m_SHPFileStream.Seek(m_lRecordEnd, SeekOrigin.Begin);
 		}
 
 		// ------------------------------------------------------------------------------------------------------------
@@ -535,9 +538,8 @@ namespace PriroMex
 				myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
 			} // for j
 
-			// Skips the Z range and Z values. The factor of 2 also covers the M range and values,
-			// as if M were always present.
-			m_SHPFileStream.Seek((numPoints + 2) * sizeof(double) * 2, SeekOrigin.Current);
+			// Skips the Z range and Z values, and the M range and values where the record holds them.
+			m_SHPFileStream.Seek(m_lRecordEnd, SeekOrigin.Begin);
 		}
 
 		// ------------------------------------------------------------------------------------------------------------
