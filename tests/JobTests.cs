@@ -162,6 +162,8 @@ namespace Tests
             {
                 addIn.Select(addIn.AddShape("Zone", 50, 0, 52, 0, 52, 2, 50, 2));
                 addIn.Select(addIn.AddShape("Empty", 10, 10, 11, 10, 11, 11));
+                // Excel refuses this name as a sheet's: the shape is passed over, not the export
+                addIn.Select(addIn.AddShape("A shape whose name is too long for a sheet", 20, 20, 21, 20, 21, 21));
                 DataSet stores = addIn.Map.DataSets.Add("Stores", GeoDataMapType.geoDataMapTypeKML, GeoDataSetHowCreated.geoDataSetImported);
                 stores.AddPushpin(addIn.Map.GetLocation(51, 1), "Inside", new Field("Manager", "Ann"));
                 stores.AddPushpin(addIn.Map.GetLocation(53, 1), "Outside", new Field("Manager", "Bob"));
@@ -174,6 +176,7 @@ namespace Tests
                 {
                     Console.SetOut(console);
                 }
+                Assert.Contains("PriroMex: Excel Pushpin Export", addIn.Dialogs);
             }
             string shown = excel.ToString();
             Assert.Contains("Zone!B2 = Inside", shown);

@@ -56,7 +56,8 @@ namespace Tests
                 addIn.Select(lake);
                 addIn.Export(ExportType.GML, selected, false, false);
                 Assert.Equal(4, ((MPShape)addIn.Selected["Lake"]).NumberOfCoords);
-                addIn.Export(ExportType.GML, all, true, false);
+                // a saved type beyond the list falls back to its first entry, GML
+                addIn.Export((ExportType)9, all, true, false);
             }
             using (AddIn addIn = new AddIn())
             {

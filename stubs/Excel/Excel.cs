@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -93,7 +94,19 @@ namespace Microsoft.Office.Interop.Excel
             Name = name;
         }
 
-        public string Name { get; set; }
+        private string _name;
+
+        // Excel refuses a sheet name longer than 31 characters or holding one of : \ / ? * [ ]
+        public string Name
+        {
+            get { return _name; }
+            set
+            {
+                if (value.Length > 31 || value.IndexOfAny(":\\/?*[]".ToCharArray()) >= 0)
+                    throw new COMException("The sheet name is not valid.", unchecked((int)0x800A03EC));
+                _name = value;
+            }
+        }
 
         public Range Cells { get { return new Range(this, 1, 1, 1, 1); } }
 

@@ -548,9 +548,7 @@ namespace PriroMex
             InitializeComponent();
             myPM = p;
             fileBox.Text = myPM.DefaultExportFile;
-            comboFileType.SelectedIndex = (int)myPM.ExportExtensionIndex;
-            if (comboFileType.SelectedIndex >= 7)
-                comboFileType.SelectedIndex = 0;
+            comboFileType.SelectedIndex = (int)myPM.ExportExtensionIndex < 7 ? (int)myPM.ExportExtensionIndex : 0;
             chExportPushpins.Checked = myPM.ExportPushpins;
             radioAllShapes.Checked = myPM.ExportAllShapes;
             radioSelectedShapes.Checked = !myPM.ExportAllShapes;

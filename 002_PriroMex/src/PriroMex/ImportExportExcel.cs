@@ -330,6 +330,9 @@ namespace PriroMex
 
             // Get new or default sheet for the pushpins
             Worksheet pushpins = GetNewWorksheet(_book, sName);
+            // Excel refused the sheet, e.g. its name, and the user has been told: on to the next shape
+            if (pushpins == null)
+                return false;
 
             // Initialise for current export
             int nRow_Pushpin = 2; // Row 1 has the headers

@@ -661,9 +661,9 @@ namespace PriroMex
         {
             get
             {
-                // Converts the label text, so index 3 gives 0.5; the parse follows the current
-                // culture.
-                return Convert.ToDouble( NumCircleErrorSettings[_iCirclePercentErrorIndex] );
+                // Converts the label text, so index 3 gives 0.5; the labels are written with a
+                // dot whatever the culture.
+                return Convert.ToDouble( NumCircleErrorSettings[_iCirclePercentErrorIndex], System.Globalization.CultureInfo.InvariantCulture );
             }
         }
 
