@@ -135,13 +135,17 @@ namespace Tests
         {
             string file = AddIn.TempFile(".shp");
             using (AddIn addIn = ImportSample())
+            {
+                // a later pushpin with a longer note than the first one's
+                addIn.Map.AddPushpin(addIn.Map.GetLocation(51, -2.5), "Mill").Note = "Grinds corn on Sundays";
                 addIn.Export(ExportType.SHP, file, true, true);
+            }
             using (AddIn addIn = new AddIn())
             {
                 addIn.Connect.ImportFile(file);
                 Assert.Equal(2, addIn.Map.Shapes.Count);
                 addIn.Connect.ImportFile(file.Replace(".shp", "_pushpin.shp"));
-                Assert.Equal(new[] { "50.75,-2.75", "51.2,-2.2" }, PinsOf(addIn.Map));
+                Assert.Equal(new[] { "50.75,-2.75", "51,-2.5", "51.2,-2.2" }, PinsOf(addIn.Map));
                 List<string> notes = new List<string>();
                 foreach (DataSet ds in addIn.Map.DataSets)
                 {
@@ -150,6 +154,7 @@ namespace Tests
                         notes.Add(rs.Pushpin.Note);
                 }
                 Assert.Contains("NAME: Farm\r\nNOTE: Open daily", notes);
+                Assert.Contains("NAME: Mill\r\nNOTE: Grinds corn on Sundays", notes);
             }
         }
 

@@ -42,6 +42,13 @@ namespace Tests
                 Assert.Equal(new[] { "52,2", "53,2", "54,2" }, JobTests.PinsOf(addIn.Map));
                 Assert.Equal("Tri", addIn.Map.Shapes.Cast<Shape>().Single().Name);
             }
+            string pline = AddIn.TempFile(".mif");
+            File.WriteAllText(pline, "Version 300\nColumns 1\n  Name Char(20)\nData\nPLINE MULTIPLE 1\n3\n0 50\n1 50\n1 51\n");
+            using (AddIn addIn = new AddIn())
+            {
+                addIn.Connect.ImportFile(pline);
+                Assert.Equal(3, Vertices(addIn.Map.Shapes.Cast<Shape>().Single()).Length);
+            }
         }
 
         [Fact]
@@ -159,6 +166,23 @@ namespace Tests
                 foreach (Shape s in addIn.Map.Shapes)
                     Assert.Equal(0x10 << (4 * (int)(Vertices(s)[0].Latitude - 50)), s.Line.ForeColor);
             }
+        }
+
+        [Theory]
+        [InlineData((int)ExportType.KML, ".kml")]
+        [InlineData((int)ExportType.MIF, ".mid")]
+        public void AllShapesTakeAPushpinWithAnEmptyField(int exportType, string written)
+        {
+            string file = AddIn.TempFile(written == ".kml" ? ".kml" : ".mif");
+            using (AddIn addIn = new AddIn())
+            {
+                addIn.AddShape("S", 50, 0, 51, 0, 51, 1);
+                DataSet sites = addIn.Map.DataSets.Add("Sites", GeoDataMapType.geoDataMapTypePushpin, GeoDataSetHowCreated.geoDataSetImported);
+                sites.AddPushpin(addIn.Map.GetLocation(50.5, 0.5), "Site", new Field("Phone", null));
+                addIn.Export((ExportType)exportType, file, true, true);
+                Assert.DoesNotContain("PriroMex: Export Error", addIn.Dialogs);
+            }
+            Assert.Contains("Site", File.ReadAllText(Path.ChangeExtension(file, written)));
         }
 
         [Fact]

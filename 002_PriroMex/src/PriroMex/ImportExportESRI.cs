@@ -1361,10 +1361,11 @@ namespace PriroMex
 									}
 								}
 
-								// NOTE is sized from the pushpin of the first matched record only.
-								// It starts at 10 and grows to the longest note seen across the
-								// datasets.
-								noteColumnSize = Math.Max(noteColumnSize, rs.Pushpin.Note.Length);
+								// NOTE starts at 10 and grows to the longest note of the matched
+								// pushpins across the datasets.
+								for (; !rs.EOF; rs.MoveNext())
+									if (rs.IsMatched)
+										noteColumnSize = Math.Max(noteColumnSize, rs.Pushpin.Note.Length);
 							}
 
 							rs = null;

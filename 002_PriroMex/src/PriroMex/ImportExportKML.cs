@@ -559,9 +559,8 @@ namespace PriroMex
                                                 if (text.Length > 0) {
                                                     text += "<br/>";
                                                 }
-                                                // A null field value throws here, which ends the
-                                                // export through the catch below.
-                                                text += fd.Name + ": " + fd.Value.ToString();
+                                                // An empty (null) field value gives an empty text.
+                                                text += fd.Name + ": " + Convert.ToString(fd.Value);
                                             }
                                         }
                                         if (text.Length > 0 && pin.Note.Length > 0) {

@@ -186,6 +186,7 @@ namespace PriroMex
             int iNumFields = 0;
             int iNameField = -1;
             bool bFoundColumns = false;
+            sepMID[0] = '\t';   // the delimiter unless the file gives one
             while (m_lLineIndex < m_lNumLines)
             {
                 String buff = (m_asTextLines[m_lLineIndex] as String).ToUpper();
@@ -664,7 +665,8 @@ namespace PriroMex
             ArrayList a1 = new ArrayList();
             for (int k = 0; (k < iPolylines) && (!myProgressForm.Stopped()); k++)
             {
-                if (iPolylines > 1)
+                // a multiple-section polyline, even of one section, gives each section's count on its own line
+                if (iPolylines > 1 || iNumCoords == 0)
                 {
                     if ((iNumCoords == 0) || (k > 0))
                     {
@@ -1287,7 +1289,7 @@ namespace PriroMex
                                                 {
                                                     if (name == (fields[i] as string))
                                                     {
-                                                        sVals[i] = ConvertForOutput(ofld.Value.ToString(), 39, ',');
+                                                        sVals[i] = ConvertForOutput(Convert.ToString(ofld.Value), 39, ',');
                                                         bFound = true;
                                                     }
                                                 }
