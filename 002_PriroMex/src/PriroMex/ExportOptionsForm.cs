@@ -554,8 +554,8 @@ namespace PriroMex
             radioSelectedShapes.Checked = !myPM.ExportAllShapes;
 
             // ExportAlpha is stored as a fraction and the slider runs 0 to 100, so 0.35 shows as
-            // 35; the cast truncates, so 0.349 shows as 34.
-            trackBarAlpha.Value = (int)(myPM.ExportAlpha*100.0);
+            // 35; it is rounded, so 0.29 (28.999... in floating point) shows as 29.
+            trackBarAlpha.Value = (int)Math.Round(myPM.ExportAlpha*100.0);
             lblAlphaIndicator.Text = Convert.ToString(trackBarAlpha.Value) + "%";
 
             chHTMLFragment.Checked = myPM.ExportHTMLFragment;
@@ -639,6 +639,7 @@ namespace PriroMex
                 string sHelpFile = keyCU.GetValue("HelpFile") as string;
                 if (!string.IsNullOrEmpty(sHelpFile))
                     Help.ShowHelp(this, sHelpFile);
+                keyCU.Close();
             }
         }
 
@@ -823,6 +824,7 @@ namespace PriroMex
                     myPM.UTMHemisphere = UltraSecret.Hemisphere;
                     myPM.UTMDatum = UltraSecret.Datum;
                 }
+                UltraSecret.Dispose();
 
             }
             else if (radioPredefined.Checked)
@@ -832,6 +834,7 @@ namespace PriroMex
                 {
                     myPM.PredefinedCoordSystem = PDCs.CoordinateSystem;
                 }
+                PDCs.Dispose();
             }
             else if (radioPRJ.Checked)
             {

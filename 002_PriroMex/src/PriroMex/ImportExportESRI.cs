@@ -527,6 +527,9 @@ namespace PriroMex
 							myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
 					} // for i
 
+					if (myProgressForm.Stopped())
+						return;
+
 					// Add to map
 					thisMap.Shapes.AddPolyline(pLocList);
 					numShapesRead++;
@@ -750,18 +753,17 @@ namespace PriroMex
 			string sDBFile = Path.ChangeExtension(sFile, ".dbf");
 			FlatDatabase.DBase.File dbFile = new FlatDatabase.DBase.File();
 
-			// Set up the projections
-			this.projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
-			this.projExternal = myPM.CreateProjection();
-			this.m_Transformer = new OGRWrapper.Transformer(this.projMapPoint, this.projExternal);
-
-			// Write .prj file
-			string strProjFile = Path.ChangeExtension(sFile, ".prj");
-			this.projExternal.SaveProjectionToESRI(strProjFile);
-
-
 			try
 			{
+				// Set up the projections
+				this.projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
+				this.projExternal = myPM.CreateProjection();
+				this.m_Transformer = new OGRWrapper.Transformer(this.projMapPoint, this.projExternal);
+
+				// Write .prj file
+				string strProjFile = Path.ChangeExtension(sFile, ".prj");
+				this.projExternal.SaveProjectionToESRI(strProjFile);
+
 				// Create the DBF file
 				ColumnInfo [] dbFields = new ColumnInfo[1];
 				dbFields[0] = new ColumnInfo { Name = "NAME", DataType = typeof(System.String), Length = 40 };
@@ -1047,12 +1049,12 @@ namespace PriroMex
 			string sDBFile = Path.ChangeExtension(sFile, ".dbf");
 			FlatDatabase.DBase.File dbFile = new FlatDatabase.DBase.File();
 
-			// Write .prj file
-			string strProjFile = Path.ChangeExtension(sFile, ".prj");
-			this.projExternal.SaveProjectionToESRI(strProjFile);
-
 			try
 			{
+				// Write .prj file
+				string strProjFile = Path.ChangeExtension(sFile, ".prj");
+				this.projExternal.SaveProjectionToESRI(strProjFile);
+
 				// Create the DBF file
 				ColumnInfo [] dbFields = new ColumnInfo[1];
 				dbFields[0] = new ColumnInfo { Name = "NAME", DataType = typeof(System.String), Length = 40 };
@@ -1177,9 +1179,8 @@ namespace PriroMex
 
 							dbFile.AppendRecord();
 
-							// Unnamed or blank shapes get a generated name such as "SHP1".
-							// noShapes only counts these generated names, yet it is also what the
-							// progress status shows.
+							// Unnamed or blank shapes get a generated name such as "SHP1";
+							// noShapes counts these generated names.
 							if (shp.Name == null)
 								dbFile.WriteField(dbFields[0], "SHP" + Convert.ToString(++noShapes));
 							else
@@ -1196,7 +1197,7 @@ namespace PriroMex
 
 							dbFile.SaveRecord();
 
-							this.myProgressForm.SetStatus(noShapes, (int)seek);
+							this.myProgressForm.SetStatus((int)numRecordsWritten, (int)seek);
 						} // if (coordList != null)
 					}
 					

@@ -80,8 +80,8 @@ namespace PriroMex
 
         /// <summary>
         /// A file that cannot be opened, fails to parse or yields no shapes ends with a warning and
-        /// draws nothing. Any exception while drawing is swallowed, leaving whatever was already
-        /// drawn on the map.
+        /// draws nothing. Any exception while reading or drawing is shown to the user, leaving
+        /// whatever was already drawn on the map.
         /// </summary>
         public void Import(string sFile)
         {
@@ -144,8 +144,11 @@ namespace PriroMex
                     myProgressForm.SetProgress(numShapesRead);
                 }
             }
-            catch
+            catch (Exception e)
             {
+                myProgressForm.Stop();
+                MessageBox.Show("There was a problem importing the KML file:\n" + e.Message,
+                    "PriroMex: Import", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             finally
             {
@@ -308,10 +311,10 @@ namespace PriroMex
             } else {
                 return;
             }
+            export.CreateFile(sFile, myPM.ExportHTMLFragment);
             // The byte progress form also runs on its own thread; it is stopped and waited for on
             // every path after it is created.
             ImportExportByteProgressForm pf = new ImportExportByteProgressForm(false, pp, myShapes.Count);
-            export.CreateFile(sFile, myPM.ExportHTMLFragment);
             if (_type == ExportType.GoogleMaps) {
                 export.SetCamera(myMap.Location.Latitude, myMap.Location.Longitude);
             }
@@ -438,9 +441,9 @@ namespace PriroMex
             } else {
                 return;
             }
+            export.CreateFile(sFile, myPM.ExportHTMLFragment);
             // One step is added beyond the shape count for the pushpin pass.
             ImportExportByteProgressForm pf = new ImportExportByteProgressForm(false, pp, myMap.Shapes.Count + 1);
-            export.CreateFile(sFile, myPM.ExportHTMLFragment);
             if (_type == ExportType.GoogleMaps) {
                 export.SetCamera(myMap.Location.Latitude, myMap.Location.Longitude);
             }

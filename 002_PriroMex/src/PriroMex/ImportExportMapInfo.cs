@@ -878,7 +878,7 @@ namespace PriroMex
                 s = sbuff;
             }
             // fix up ','
-            if (s.IndexOf(sep) > 0)
+            if (s.IndexOf(sep) >= 0)
             {
                 s = s.Replace("'", "''");
                 s = "'" + s + "'";
@@ -909,12 +909,12 @@ namespace PriroMex
             System.IO.StreamWriter wr_mif = new System.IO.StreamWriter(sFile, false);
             String sMid = System.IO.Path.ChangeExtension(sFile, ".mid");
             System.IO.StreamWriter wr_mid = new System.IO.StreamWriter(sMid, false);
-            projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
-            projExternal = myPM.CreateProjection();
-            m_Transformer = new OGRWrapper.Transformer(projMapPoint, projExternal);
             int iProgress = 0;
             try
             {
+                projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
+                projExternal = myPM.CreateProjection();
+                m_Transformer = new OGRWrapper.Transformer(projMapPoint, projExternal);
                 // note: 'DELIMITER' is what it says it is, must be a single character
                 //       but the ',' characters in the MID file *must* be ',' if no
                 //       other separator works...
@@ -1044,12 +1044,12 @@ namespace PriroMex
             System.IO.StreamWriter wr_mif = new System.IO.StreamWriter(sFile, false);
             String sMid = System.IO.Path.ChangeExtension(sFile, ".mid");
             System.IO.StreamWriter wr_mid = new System.IO.StreamWriter(sMid, false);
-            projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
-            projExternal = myPM.CreateProjection(); 
-            m_Transformer = new OGRWrapper.Transformer(projMapPoint, projExternal);
             int iProgress = 0;
             try
             {
+                projMapPoint = new OGRWrapper.Projection(OGRWrapper.CoordSystemEnum.GeographicWGS84);
+                projExternal = myPM.CreateProjection(); 
+                m_Transformer = new OGRWrapper.Transformer(projMapPoint, projExternal);
                 // note: 'DELIMITER' is what it says it is, must be a single character
                 //       but the ',' characters in the MID file *must* be ',' if no
                 //       other separator works...
