@@ -548,7 +548,7 @@ namespace PriroMex
             InitializeComponent();
             myPM = p;
             fileBox.Text = myPM.DefaultExportFile;
-            comboFileType.SelectedIndex = (int)myPM.ExportExtensionIndex < 7 ? (int)myPM.ExportExtensionIndex : 0;
+            comboFileType.SelectedIndex = myPM.ExportExtensionIndex < ExportType.UpperLimit ? (int)myPM.ExportExtensionIndex : 0;
             chExportPushpins.Checked = myPM.ExportPushpins;
             radioAllShapes.Checked = myPM.ExportAllShapes;
             radioSelectedShapes.Checked = !myPM.ExportAllShapes;
