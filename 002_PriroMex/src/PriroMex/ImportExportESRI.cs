@@ -176,99 +176,106 @@ namespace PriroMex
 			int numberOfBytesToTravel;
 			uint rec_no;
 
-			// Starting reading shape stream
-			while (m_SHPFileStream.Position < m_SHPFileStream.Length && !myProgressForm.Stopped())
+			// A read past the end of a truncated file throws: the file and the progress window are
+			// still closed.
+			try
 			{
-				// Read header portion
-				rec_no = ReadBigEndianInt(m_SHPFileHandle);
-
-				// Read record header
-				intValue = ReadBigEndianInt(m_SHPFileHandle);
-				// The shape type inside each record is little-endian, while the record header
-				// before it is big-endian.
-				ESRI_SHAPETYPE type = (ESRI_SHAPETYPE)m_SHPFileHandle.ReadInt32();
-
-
-				// This specifies how many bytes to travel (record length - one word)
-				numberOfBytesToTravel = ((int)intValue - 2) * 2;
-
-				// Guards against a corrupt length, which would otherwise make the seek go
-				// backwards.
-				if (numberOfBytesToTravel < 0)
-					numberOfBytesToTravel = 0;
-				m_lRecordEnd = m_SHPFileStream.Position + numberOfBytesToTravel;
-
-				switch (type)
+				// Starting reading shape stream
+				while (m_SHPFileStream.Position < m_SHPFileStream.Length && !myProgressForm.Stopped())
 				{
-					// Now read type specific data
-					case ESRI_SHAPETYPE.SHAPETYPE_NULL:
-						// Read to next record
-						m_SHPFileStream.Seek(numberOfBytesToTravel, SeekOrigin.Current);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POINT:
-						ReadPoint(0, rec_no);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POLYLINE:
-						ReadPolygon(0);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POLYGON:
-						ReadPolygon(0);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_MULTIPOINT:
-						ReadMultiPoint(0, rec_no);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POINT_Z:
-						ReadPoint(2, rec_no);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POLYLINE_Z:
-						ReadPolygon(2);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POLYGON_Z:
-						ReadPolygon(2);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_MULTIPOINT_Z:
-						ReadMultiPoint(2, rec_no);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POINT_M:
-						ReadPoint(1, rec_no);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POLYLINE_M:
-						ReadPolygon(1);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_POLYGON_M:
-						ReadPolygon(1);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_MULTIPOINT_M:
-						ReadMultiPoint(1, rec_no);
-						break;
-					case ESRI_SHAPETYPE.SHAPETYPE_MULTIPATCH:
-						ReadPatch();
-						break;
-					// Unknown record types are skipped using their declared length, so the reader
-					// stays aligned with the next record.
-					default:
-						m_SHPFileStream.Seek(numberOfBytesToTravel, SeekOrigin.Current);
-						break;
-				} // switch
+					// Read header portion
+					rec_no = ReadBigEndianInt(m_SHPFileHandle);
 
-				// The status is only updated while the import is running. Stop may already have
-				// been requested by CreateLocation or by ReportInvalidRecord.
-				if (!myProgressForm.Stopped())
-					myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
-			} 
+					// Read record header
+					intValue = ReadBigEndianInt(m_SHPFileHandle);
+					// The shape type inside each record is little-endian, while the record header
+					// before it is big-endian.
+					ESRI_SHAPETYPE type = (ESRI_SHAPETYPE)m_SHPFileHandle.ReadInt32();
 
-			// Close file
-			myProgressForm.Stop();
-			// Resets the projection state so that a later import without a .prj file does not
-			// reuse this transformer.
-			m_SHPFileHandle.Close();
-			m_dbfReader = null;
-			m_Transformer = null;
-			projExternal = null;
-			projMapPoint = null;
-			m_bTransformCoords = false;
-			myProgressForm.WaitUntilThreadHasStopped();
-			myProgressForm = null;
+
+					// This specifies how many bytes to travel (record length - one word)
+					numberOfBytesToTravel = ((int)intValue - 2) * 2;
+
+					// Guards against a corrupt length, which would otherwise make the seek go
+					// backwards.
+					if (numberOfBytesToTravel < 0)
+						numberOfBytesToTravel = 0;
+					m_lRecordEnd = m_SHPFileStream.Position + numberOfBytesToTravel;
+
+					switch (type)
+					{
+						// Now read type specific data
+						case ESRI_SHAPETYPE.SHAPETYPE_NULL:
+							// Read to next record
+							m_SHPFileStream.Seek(numberOfBytesToTravel, SeekOrigin.Current);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POINT:
+							ReadPoint(0, rec_no);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POLYLINE:
+							ReadPolygon(0);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POLYGON:
+							ReadPolygon(0);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_MULTIPOINT:
+							ReadMultiPoint(0, rec_no);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POINT_Z:
+							ReadPoint(2, rec_no);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POLYLINE_Z:
+							ReadPolygon(2);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POLYGON_Z:
+							ReadPolygon(2);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_MULTIPOINT_Z:
+							ReadMultiPoint(2, rec_no);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POINT_M:
+							ReadPoint(1, rec_no);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POLYLINE_M:
+							ReadPolygon(1);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_POLYGON_M:
+							ReadPolygon(1);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_MULTIPOINT_M:
+							ReadMultiPoint(1, rec_no);
+							break;
+						case ESRI_SHAPETYPE.SHAPETYPE_MULTIPATCH:
+							ReadPatch();
+							break;
+						// Unknown record types are skipped using their declared length, so the reader
+						// stays aligned with the next record.
+						default:
+							m_SHPFileStream.Seek(numberOfBytesToTravel, SeekOrigin.Current);
+							break;
+					} // switch
+
+					// The status is only updated while the import is running. Stop may already have
+					// been requested by CreateLocation or by ReportInvalidRecord.
+					if (!myProgressForm.Stopped())
+						myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
+				} 
+			}
+			finally
+			{
+				// Close file
+				myProgressForm.Stop();
+				// Resets the projection state so that a later import without a .prj file does not
+				// reuse this transformer.
+				m_SHPFileHandle.Close();
+				m_dbfReader = null;
+				m_Transformer = null;
+				projExternal = null;
+				projMapPoint = null;
+				m_bTransformCoords = false;
+				myProgressForm.WaitUntilThreadHasStopped();
+				myProgressForm = null;
+			}
 			return;      
 		}
 
