@@ -578,47 +578,42 @@ namespace PriroMex
             String[] words = buff.Split(sepSP, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length >= 5)
             {
-                try
+                Location[] f = new Location[2];
+                double longd = System.Convert.ToDouble(words[1], nfiProvider);
+                double latd = System.Convert.ToDouble(words[2], nfiProvider);
+                double longdd = System.Convert.ToDouble(words[3], nfiProvider);
+                double latdd = System.Convert.ToDouble(words[4], nfiProvider);
+                f[0] = CreateLocation(latd, longd);
+                if (f[0] == null)
                 {
-                    Location[] f = new Location[2];
-                    double longd = System.Convert.ToDouble(words[1], nfiProvider);
-                    double latd = System.Convert.ToDouble(words[2], nfiProvider);
-                    double longdd = System.Convert.ToDouble(words[3], nfiProvider);
-                    double latdd = System.Convert.ToDouble(words[4], nfiProvider);
-                    f[0] = CreateLocation(latd, longd);
-                    if (f[0] == null)
+                    return;
+                }
+                f[1] = CreateLocation(latdd, longdd);
+                if (f[1] == null)
+                {
+                    return;
+                }
+                Shape ps = thisMap.Shapes.AddPolyline(f);
+                ApplyShapeName(ps, iShapeNumber);
+                String sPen = "";
+                if ((m_lLineIndex + 1) < m_asTextLines.Count)
+                {
+                    // look for a pen
+                    buff = m_asTextLines[m_lLineIndex + 1] as String;
+                    words = buff.Split(sepSP, StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length >= 2)
                     {
-                        return;
-                    }
-                    f[1] = CreateLocation(latdd, longdd);
-                    if (f[1] == null)
-                    {
-                        return;
-                    }
-                    Shape ps = thisMap.Shapes.AddPolyline(f);
-                    ApplyShapeName(ps, iShapeNumber);
-                    String sPen = "";
-                    if ((m_lLineIndex + 1) < m_asTextLines.Count)
-                    {
-                        // look for a pen
-                        buff = m_asTextLines[m_lLineIndex + 1] as String;
-                        words = buff.Split(sepSP, StringSplitOptions.RemoveEmptyEntries);
-                        if (words.Length >= 2)
+                        if (words[0].ToUpper() == "PEN")
                         {
-                            if (words[0].ToUpper() == "PEN")
-                            {
-                                sPen = words[1];
-                                m_lLineIndex++;
-                            }
+                            sPen = words[1];
+                            m_lLineIndex++;
                         }
                     }
-                    ApplyPenBrush(ps, sPen, "");
-                    ps.Fill.Visible = false;
+                }
+                ApplyPenBrush(ps, sPen, "");
+                ps.Fill.Visible = false;
 
-                    numShapesRead++;
-                }
-                catch { 
-                }
+                numShapesRead++;
             }
             else
             {
