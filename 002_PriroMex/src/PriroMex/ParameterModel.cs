@@ -523,9 +523,6 @@ namespace PriroMex
             {
                 if (value >= 0 && value <= 20)
                 {
-                    // Unlike the other selection settings, this one marks the shape parameters
-                    // dirty.
-                    _bDirtyShapes |= ( _iChangeLineThickness != value );
                     _iChangeLineThickness = value;
                 }
             }
