@@ -168,9 +168,9 @@ namespace KMLLib {
         /// <returns></returns>
         //---------------------------------------------------------------------
         public override int GetHashCode() {
-            // Altitude is left out, so coordinates differing only in altitude share a hash, which
-            // stays consistent with Equals.
-            return _lat.GetHashCode() ^ _lng.GetHashCode();
+            // Equals allows EPSILON on each axis, so only AltitudeSet, which it compares exactly,
+            // can go into the hash: coordinates that are Equal then share a hash.
+            return _altSet.GetHashCode();
         }
         //---------------------------------------------------------------------
         /// <summary>
