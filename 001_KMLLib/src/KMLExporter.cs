@@ -242,8 +242,8 @@ namespace KMLLib {
                 if (style.List.ListTypeSet)
                     WriteEntity("listItemType", KMLStyle.ListItemTypeAsString(style.List.ListType));
                 if (style.List.ItemIconSet) {
-                    // Six is the count of ItemIconTypeEnum values; empty hrefs are skipped.
-                    for (int i = 0; i < 6; i++) {
+                    // One slot per ItemIconTypeEnum value; empty hrefs are skipped.
+                    for (int i = 0; i < ListStyle.NUM_ITEMICON_TYPES; i++) {
                         string href = style.List.GetItemIcon((ItemIconTypeEnum)i);
                         if (href.Length > 0) {
                             myWriter.WriteStartElement("ItemIcon");

@@ -9,8 +9,8 @@ namespace KMLLib {
     public enum ColorModeEnum { Normal, Random };
     public enum HotSpotUnitsEnum {Pixels, Fraction, InsetPixels };
     /// <summary>
-    /// WriteStyle iterates these by index 0..5, so order and count must stay in sync with that
-    /// loop.
+    /// ListStyle and WriteStyle iterate these by index up to ListStyle.NUM_ITEMICON_TYPES, so
+    /// order and count must stay in sync with that constant.
     /// </summary>
     public enum ItemIconTypeEnum { Open, Closed, Error, Fetching0, Fetching1, Fetching2 };
     public enum ListItemTypeEnum { Check, RadioFolder, CheckOffOnly, CheckHideChildren };
