@@ -246,7 +246,7 @@ namespace KMLLib
             {
                 // Alpha 0..255 is scaled to an opacity of 0..1. For example, A=128 gives about
                 // 0.502.
-                double fAlpha = (float)style.Line.ColorLine.A / 255d;
+                double fAlpha = style.Line.ColorLine.A / 255d;
                 myWriter.Write("{0}", fAlpha.ToString(ciFormat));
             }
             else
@@ -300,13 +300,13 @@ namespace KMLLib
                 myWriter.Write("undefined, ");
 
             if (style != null && style.Line.ColorSet)
-                myWriter.Write("{0}", ((float) style.Line.ColorLine.A / 255d).ToString(ciFormat));
+                myWriter.Write("{0}", (style.Line.ColorLine.A / 255d).ToString(ciFormat));
             else
                 myWriter.Write("undefined");
 
             // Now the real test
             if (style != null && style.Poly.ColorSet && style.Poly.FillSet && style.Poly.Fill)
-                myWriter.WriteLine(", {0}, {1} );", CreateColorString(style.Poly.ColorPoly), ((float)style.Poly.ColorPoly.A / 255d).ToString(ciFormat));
+                myWriter.WriteLine(", {0}, {1} );", CreateColorString(style.Poly.ColorPoly), (style.Poly.ColorPoly.A / 255d).ToString(ciFormat));
             else
                 myWriter.WriteLine(", \"#FFFFFF\", 0.0); "); 
 

@@ -111,7 +111,7 @@ namespace KMLLib
         /// </summary>
         string CreateColorString(System.Drawing.Color col)
         {
-            return "new VEColor(" + Convert.ToString(col.R) + "," + Convert.ToString(col.G) + "," + Convert.ToString(col.B) + "," + Convert.ToString((float)(col.A) / 255d, ciFormat) +") ";
+            return "new VEColor(" + Convert.ToString(col.R) + "," + Convert.ToString(col.G) + "," + Convert.ToString(col.B) + "," + Convert.ToString(col.A / 255d, ciFormat) +") ";
         }
 
         static string EscapeJsString(string s)
