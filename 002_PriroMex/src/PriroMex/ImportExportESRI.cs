@@ -13,8 +13,7 @@ namespace PriroMex
 	internal class ImportExportESRI : IImportExport
 	{
 		/// <summary>
-		/// Not referenced in the code shown. The progress updates use a literal interval of 20
-		/// instead.
+		/// The import loops update the progress window once every this many coordinates.
 		/// </summary>
 		private const uint INTERVAL_COORD_UPDATE = 20;
 		/// <summary>
@@ -327,7 +326,7 @@ namespace PriroMex
 
 				// Updates progress on every twentieth point, starting at index 1, to limit UI
 				// work.
-				if ((i % 20) == 1)
+				if ((i % INTERVAL_COORD_UPDATE) == 1)
 					myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
 			}
 
@@ -385,7 +384,7 @@ namespace PriroMex
 					if (myProgressForm.Stopped())
 						return;
 
-					if ((i % 20) == 1)
+					if ((i % INTERVAL_COORD_UPDATE) == 1)
 						myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
 				}
 
@@ -471,7 +470,7 @@ namespace PriroMex
 						thisMap.Shapes.AddPolyline(pLocList);
 						numShapesRead++;
 
-						if ((i % 20) == 1)
+						if ((i % INTERVAL_COORD_UPDATE) == 1)
 							myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
 
 						pLocList[0] = pLocList[1];
@@ -506,7 +505,7 @@ namespace PriroMex
 						thisMap.Shapes.AddPolyline(pLocList);
 						numShapesRead++;
 
-						if ((i % 20) == 1)
+						if ((i % INTERVAL_COORD_UPDATE) == 1)
 							myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
 
 						// A fan keeps its first point as the shared hub and only replaces the
@@ -530,7 +529,7 @@ namespace PriroMex
 						double lat = m_SHPFileHandle.ReadDouble();
 						pLocList[i] = CreateLocation(lat, lng);
 
-						if ((i % 20) == 1)
+						if ((i % INTERVAL_COORD_UPDATE) == 1)
 							myProgressForm.SetStatus(numShapesRead, (int)m_SHPFileStream.Position);
 					} // for i
 
