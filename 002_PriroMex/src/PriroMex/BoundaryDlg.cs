@@ -203,7 +203,7 @@ namespace PriroMex
             if (myCalculatedHull.CreateConvexHull(myCoords))
             {
                 // Extend the shape if required
-                if (bExtend && fDistance > 0.00069048) myCalculatedHull.ExpandShape(fDistance, myMap.Application.Units);
+                if (bExtend && fDistance > MPUtility.EPSILON_MILES) myCalculatedHull.ExpandShape(fDistance, myMap.Application.Units);
                 // save the settings to the preferences file
                 myPM.SaveSettings();
             }
