@@ -323,7 +323,7 @@ namespace PriroMex
         {
             // This count must match the seven header cells written below and the seven fixed cells
             // added to each data row.
-            const int NUM_DEFAULT_COLS = 7; //Shape, Pushpin, Longitude, Latitude, Dataset, Symbol, Note
+            const int NUM_DEFAULT_COLS = COLUMN_PUSHPIN_MAX; //Shape, Pushpin, Longitude, Latitude, Dataset, Symbol, Note
             // Both references are set only by a successful StartNewWorkbook.
             if (_app == null || _book == null)
                 return false;
@@ -336,13 +336,13 @@ namespace PriroMex
 
             // Initialise for current export
             int nRow_Pushpin = 2; // Row 1 has the headers
-            WriteExcelText(pushpins, 1, 1, "Shape");
-            WriteExcelText(pushpins, 1, 2, "Pushpin");
-            WriteExcelText(pushpins, 1, 3, "Longitude");
-            WriteExcelText(pushpins, 1, 4, "Latitude");
-            WriteExcelText(pushpins, 1, 5, "Dataset");
-            WriteExcelText(pushpins, 1, 6, "Symbol");
-            WriteExcelText(pushpins, 1, 7, "Note");
+            WriteExcelText(pushpins, 1, COLUMN_PUSHPIN_SHAPE, "Shape");
+            WriteExcelText(pushpins, 1, COLUMN_PUSHPIN_NAME, "Pushpin");
+            WriteExcelText(pushpins, 1, COLUMN_PUSHPIN_LONGITUDE, "Longitude");
+            WriteExcelText(pushpins, 1, COLUMN_PUSHPIN_LATITUDE, "Latitude");
+            WriteExcelText(pushpins, 1, COLUMN_PUSHPIN_DSNAME, "Dataset");
+            WriteExcelText(pushpins, 1, COLUMN_PUSHPIN_SYMBOL, "Symbol");
+            WriteExcelText(pushpins, 1, COLUMN_PUSHPIN_NOTE, "Note");
             WriteBoldRow(pushpins, 1, true);
             // These are the fixed columns, extras will be added
             // as needed
