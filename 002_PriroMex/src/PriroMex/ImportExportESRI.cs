@@ -787,7 +787,7 @@ namespace PriroMex
 				// before them. Type 5 (polygon) is used when shapes are closed, and 3 (polyline)
 				// otherwise.
 				writer.Write((uint)1000);
-				writer.Write(myPM.ExportCloseAllShapes ? (uint)5 : (uint)3);
+				writer.Write((uint)(myPM.ExportCloseAllShapes ? ESRI_SHAPETYPE.SHAPETYPE_POLYGON : ESRI_SHAPETYPE.SHAPETYPE_POLYLINE));
 				// Placeholders for the X, Y, Z and M ranges. The length and X/Y box are patched at
 				// offsets 24 and 36 after all records are written.
 				writer.Write((double)0);
@@ -807,7 +807,7 @@ namespace PriroMex
 				WriteBigEndian(idxWriter, 0);
 				WriteBigEndian(idxWriter, 0);
 				idxWriter.Write((uint)1000);
-				idxWriter.Write(myPM.ExportCloseAllShapes ? (uint)5 : (uint)3);
+				idxWriter.Write((uint)(myPM.ExportCloseAllShapes ? ESRI_SHAPETYPE.SHAPETYPE_POLYGON : ESRI_SHAPETYPE.SHAPETYPE_POLYLINE));
 				idxWriter.Write((double)0);
 				idxWriter.Write((double)0);
 				idxWriter.Write((double)0);
@@ -836,7 +836,7 @@ namespace PriroMex
 						// point. For example, 4 points give 24 + 32 = 56.
 						uint wrdLength = 24 + (noOfWords * 8); // 12 64 bit words + 2 32 bit ints = 24 32 bit words1
 						WriteBigEndian(writer, wrdLength);
-						writer.Write(myPM.ExportCloseAllShapes ? (uint)5 : (uint)3); // Polygon shape type
+						writer.Write((uint)(myPM.ExportCloseAllShapes ? ESRI_SHAPETYPE.SHAPETYPE_POLYGON : ESRI_SHAPETYPE.SHAPETYPE_POLYLINE)); // Polygon shape type
 
 						WriteBigEndian(idxWriter, indexOffset);
 						WriteBigEndian(idxWriter, wrdLength);
@@ -1075,7 +1075,7 @@ namespace PriroMex
 				WriteBigEndian(writer, 0);
 				WriteBigEndian(writer, 0);
 				writer.Write((uint)1000);
-				writer.Write(myPM.ExportCloseAllShapes ? (uint)5 : (uint)3);
+				writer.Write((uint)(myPM.ExportCloseAllShapes ? ESRI_SHAPETYPE.SHAPETYPE_POLYGON : ESRI_SHAPETYPE.SHAPETYPE_POLYLINE));
 				writer.Write((double)0);
 				writer.Write((double)0);
 				writer.Write((double)0);
@@ -1093,7 +1093,7 @@ namespace PriroMex
 				WriteBigEndian(idxWriter, 0);
 				WriteBigEndian(idxWriter, 0);
 				idxWriter.Write((uint)1000);
-				idxWriter.Write(myPM.ExportCloseAllShapes ? (uint)5 : (uint)3);
+				idxWriter.Write((uint)(myPM.ExportCloseAllShapes ? ESRI_SHAPETYPE.SHAPETYPE_POLYGON : ESRI_SHAPETYPE.SHAPETYPE_POLYLINE));
 				idxWriter.Write((double)0);
 				idxWriter.Write((double)0);
 				idxWriter.Write((double)0);
@@ -1119,7 +1119,7 @@ namespace PriroMex
 							uint noOfWords = myPM.ExportCloseAllShapes ? (uint)(coordList.Count + 1) : (uint)(coordList.Count); // One extra point - apparently... 
 							uint wrdLength = 24 + (noOfWords * 8); // 12 64 bit words + 2 32 bit ints = 24 32 bit words1
 							WriteBigEndian(writer, wrdLength);
-							writer.Write(myPM.ExportCloseAllShapes ? (uint)5 : (uint)3); // Polygon shape type
+							writer.Write((uint)(myPM.ExportCloseAllShapes ? ESRI_SHAPETYPE.SHAPETYPE_POLYGON : ESRI_SHAPETYPE.SHAPETYPE_POLYLINE)); // Polygon shape type
 
 							WriteBigEndian(idxWriter, indexOffset);
 							WriteBigEndian(idxWriter, wrdLength);
@@ -1496,7 +1496,7 @@ namespace PriroMex
 				WriteBigEndian(writer, 0);
 				WriteBigEndian(writer, 0);
 				writer.Write((uint)1000);
-				writer.Write((uint)1);
+				writer.Write((uint)ESRI_SHAPETYPE.SHAPETYPE_POINT);
 				writer.Write((double)0);
 				writer.Write((double)0);
 				writer.Write((double)0);
@@ -1514,7 +1514,7 @@ namespace PriroMex
 				WriteBigEndian(idxWriter, 0);
 				WriteBigEndian(idxWriter, 0);
 				idxWriter.Write((uint)1000);
-				idxWriter.Write((uint)1);
+				idxWriter.Write((uint)ESRI_SHAPETYPE.SHAPETYPE_POINT);
 				idxWriter.Write((double)0);
 				idxWriter.Write((double)0);
 				idxWriter.Write((double)0);
@@ -1559,7 +1559,7 @@ namespace PriroMex
 									WriteBigEndian(idxWriter, 10);
 
 									// Write the coordinate
-									writer.Write((uint)1);
+									writer.Write((uint)ESRI_SHAPETYPE.SHAPETYPE_POINT);
 									MPCoord coord = new MPCoord(pushpin.Location);
 
 									// The bounding box is seeded from the first pushpin's
