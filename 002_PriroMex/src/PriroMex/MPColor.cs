@@ -81,7 +81,7 @@ namespace PriroMex {
     /// The three tables are read in parallel by index and must each keep exactly NUM_COLORS entries
     /// in the same order. Entries 32, 34 and 39 back the RED, WHITE and BLACK instances above.
     /// </summary>
-    internal static readonly int[] RedTable = new int[40] {   // New color table
+    internal static readonly int[] RedTable = new int[NUM_COLORS] {   // New color table
          153,  // 0
          255,  // 1
          255,  // 2
@@ -124,7 +124,7 @@ namespace PriroMex {
 	        0,  // Black                39
     };
 
-    internal static readonly int[] GreenTable = new int[40] {
+    internal static readonly int[] GreenTable = new int[NUM_COLORS] {
           51,
          153,
            0,
@@ -167,7 +167,7 @@ namespace PriroMex {
            0
     };
 
-    internal static readonly int[] BlueTable = new int[40] {
+    internal static readonly int[] BlueTable = new int[NUM_COLORS] {
          102,
          204,
          255,
