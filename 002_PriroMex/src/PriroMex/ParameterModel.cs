@@ -290,9 +290,9 @@ namespace PriroMex
             }
             set
             {
-                // Colour indexes outside 0..39 are silently ignored and the old value is kept; the
-                // same range applies to every colour setter here.
-                if (value >= 0 && value <= 39)
+                // Colour indexes outside MPColor.MIN_IDX..MAX_IDX are silently ignored and the old
+                // value is kept; the same range applies to every colour setter here.
+                if (value >= MPColor.MIN_IDX && value <= MPColor.MAX_IDX)
                 {
                     _bDirtyShapes |= ( _iFillColor != value );
                     _iFillColor = value;
@@ -326,7 +326,7 @@ namespace PriroMex
             }
             set
             {
-                if (value >= 0 && value <= 39)
+                if (value >= MPColor.MIN_IDX && value <= MPColor.MAX_IDX)
                 {
                     _bDirtyShapes |= ( _iLineColor != value );
                     _iLineColor = value;
@@ -375,7 +375,7 @@ namespace PriroMex
             }
             set
             {
-                if (value >= 0 && value <= 39)
+                if (value >= MPColor.MIN_IDX && value <= MPColor.MAX_IDX)
                 {
                     _iNewFillColor = value;
                 }
@@ -407,7 +407,7 @@ namespace PriroMex
             }
             set
             {
-                if (value >= 0 && value <= 39)
+                if (value >= MPColor.MIN_IDX && value <= MPColor.MAX_IDX)
                 {
                     _iNewLineColor = value;
                 }
@@ -467,7 +467,7 @@ namespace PriroMex
             }
             set
             {
-                if (value >= 0 && value <= 39)
+                if (value >= MPColor.MIN_IDX && value <= MPColor.MAX_IDX)
                 {
                     _iChangeFillColor = value;
                 }
@@ -500,7 +500,7 @@ namespace PriroMex
             }
             set
             {
-                if (value >= 0 && value <= 39)
+                if (value >= MPColor.MIN_IDX && value <= MPColor.MAX_IDX)
                 {
                     _iChangeLineColor = value;
                 }
