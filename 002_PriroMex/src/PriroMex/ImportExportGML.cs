@@ -265,8 +265,8 @@ namespace PriroMex
                 // Start Shape Element
                 writer.WriteStartElement("mpss:Shape");
                 writer.WriteAttributeString("gml:id", pShape.Name);
-                writer.WriteElementString("mpss:lineColor", pShape.LineColourX.ToString());
-                writer.WriteElementString("mpss:fillColor", pShape.FillColourX.ToString());
+                writer.WriteElementString("mpss:lineColor", pShape.SavedLineColour.ToString());
+                writer.WriteElementString("mpss:fillColor", pShape.SavedFillColour.ToString());
 
                 // Write the mpss:Shape/gml:Extent/gml:Geometry
                 pShape.Digitize(thisMap);
@@ -367,11 +367,11 @@ namespace PriroMex
                 if(mpShape.Name != null && myShapes.ContainsKey(mpShape.Name))
                 {
                     MPShape pShape = myShapes[mpShape.Name] as MPShape;
-                    bFillIsVisible = pShape.FillColourX >= 0;
-                    iFillCol = bFillIsVisible ? pShape.FillColourX : -1;
-                    bLineIsVisible = pShape.LineColourX >=0;
-                    iLineCol = bLineIsVisible ? pShape.LineColourX : -1;
-                    if (bLineIsVisible) { int iLineWidth = pShape.LineThicknessX; }
+                    bFillIsVisible = pShape.SavedFillColour >= 0;
+                    iFillCol = bFillIsVisible ? pShape.SavedFillColour : -1;
+                    bLineIsVisible = pShape.SavedLineColour >=0;
+                    iLineCol = bLineIsVisible ? pShape.SavedLineColour : -1;
+                    if (bLineIsVisible) { int iLineWidth = pShape.SavedLineThickness; }
                 }
                 else
                 {

@@ -333,11 +333,11 @@ namespace PriroMex
                 {
                     // A negative OLE colour means the shape has no fill or no line; black stands
                     // in so that styles still compare equal.
-                    bool fill = (shp.FillColourX >= 0);
-                    System.Drawing.Color fillColour = fill ? System.Drawing.ColorTranslator.FromOle(shp.FillColourX) : System.Drawing.Color.Black;
-                    bool line = (shp.LineColourX >= 0);
-                    System.Drawing.Color lineColour = line ? System.Drawing.ColorTranslator.FromOle(shp.LineColourX) : System.Drawing.Color.Black;
-                    uint lineWidth = (uint)(line ? shp.LineThicknessX : 1);
+                    bool fill = (shp.SavedFillColour >= 0);
+                    System.Drawing.Color fillColour = fill ? System.Drawing.ColorTranslator.FromOle(shp.SavedFillColour) : System.Drawing.Color.Black;
+                    bool line = (shp.SavedLineColour >= 0);
+                    System.Drawing.Color lineColour = line ? System.Drawing.ColorTranslator.FromOle(shp.SavedLineColour) : System.Drawing.Color.Black;
+                    uint lineWidth = (uint)(line ? shp.SavedLineThickness : 1);
                     KMLStyle mystyle = null;
                     // Shapes whose fill, line colour, outline and width all match share one style.
                     // The search is linear over the styles made so far.
@@ -465,11 +465,11 @@ namespace PriroMex
                         if (thisShapeName != null && myShapes.ContainsKey(thisShapeName))
                         {
                             MPShape mpshp = myShapes[thisShapeName] as MPShape;
-                            fill = (mpshp.FillColourX >= 0);
-                            fillColour = fill ? System.Drawing.ColorTranslator.FromOle(mpshp.FillColourX) : System.Drawing.Color.Black;
-                            line = (mpshp.LineColourX >= 0);
-                            lineColour = line ? System.Drawing.ColorTranslator.FromOle(mpshp.LineColourX) : System.Drawing.Color.Black;
-                            lineWidth = (uint)(line ? mpshp.LineThicknessX : 1);
+                            fill = (mpshp.SavedFillColour >= 0);
+                            fillColour = fill ? System.Drawing.ColorTranslator.FromOle(mpshp.SavedFillColour) : System.Drawing.Color.Black;
+                            line = (mpshp.SavedLineColour >= 0);
+                            lineColour = line ? System.Drawing.ColorTranslator.FromOle(mpshp.SavedLineColour) : System.Drawing.Color.Black;
+                            lineWidth = (uint)(line ? mpshp.SavedLineThickness : 1);
                         }
                         else {
                             fill = sh.Fill.Visible;

@@ -954,21 +954,21 @@ namespace PriroMex
                             // close the polygon
                             iProgress += ms.NumberOfCoords + 1;
 
-                            if (ms.LineColourX == -1)
+                            if (ms.SavedLineColour == -1)
                             {
-                                wr_mif.WriteLine(" PEN ({0},1,1)", ms.LineThicknessX);
+                                wr_mif.WriteLine(" PEN ({0},1,1)", ms.SavedLineThickness);
                             }
                             else
                             {
-                                wr_mif.WriteLine(" PEN ({0},2,{1})", ms.LineThicknessX, SwapColourByteOrder(ms.LineColourX));
+                                wr_mif.WriteLine(" PEN ({0},2,{1})", ms.SavedLineThickness, SwapColourByteOrder(ms.SavedLineColour));
                             }
-                            if (ms.FillColourX == -1)
+                            if (ms.SavedFillColour == -1)
                             {
                                 wr_mif.WriteLine(" BRUSH (1,0)");
                             }
                             else
                             {
-                                wr_mif.WriteLine(" BRUSH (2,{0})", SwapColourByteOrder(ms.FillColourX));
+                                wr_mif.WriteLine(" BRUSH (2,{0})", SwapColourByteOrder(ms.SavedFillColour));
                             }
                             iProgress += 2;
 
@@ -991,7 +991,7 @@ namespace PriroMex
                                     break;
                                 }
                             }
-                            wr_mif.WriteLine(" PEN ({0},2,{1})", ms.LineThicknessX, SwapColourByteOrder(ms.LineColourX));
+                            wr_mif.WriteLine(" PEN ({0},2,{1})", ms.SavedLineThickness, SwapColourByteOrder(ms.SavedLineColour));
                             iProgress += 3 + csd.Count;
                             wr_mid.WriteLine(ms.Name);
                             myProgressForm.SetStatus(++iCnt, iProgress);
@@ -1144,11 +1144,11 @@ namespace PriroMex
                         if ((os.Name != null) && myShapes.ContainsKey(os.Name))
                         {
                             MPShape ms = myShapes[os.Name] as MPShape;
-                            bFill = (ms.FillColourX >= 0);
-                            iBrush = bFill ? ms.FillColourX : 0;
-                            bLine = (ms.LineColourX >= 0);
-                            iPen =  bLine ? ms.LineColourX: 0;
-                            iStroke = (uint) (bLine? ms.LineThicknessX : 1);
+                            bFill = (ms.SavedFillColour >= 0);
+                            iBrush = bFill ? ms.SavedFillColour : 0;
+                            bLine = (ms.SavedLineColour >= 0);
+                            iPen =  bLine ? ms.SavedLineColour: 0;
+                            iStroke = (uint) (bLine? ms.SavedLineThickness : 1);
                             ms.Digitize(myMap);
                             cs = ms.CopyCoords();
                             bClockwise = ms.Clockwise;

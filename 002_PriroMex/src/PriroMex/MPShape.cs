@@ -36,7 +36,7 @@ namespace PriroMex
             }
         }
 
-        internal int LineColourX
+        internal int SavedLineColour
         {
             get
             {
@@ -54,7 +54,7 @@ namespace PriroMex
             }
         }
 
-        internal int FillColourX
+        internal int SavedFillColour
         {
             get
             {
@@ -70,7 +70,7 @@ namespace PriroMex
             }
         }
 
-        internal int LineThicknessX
+        internal int SavedLineThickness
         {
             get
             {
@@ -82,7 +82,7 @@ namespace PriroMex
             }
         }
 
-        internal int ZOrderX
+        internal int SavedZOrder
         {
             get
             {
