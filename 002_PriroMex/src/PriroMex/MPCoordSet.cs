@@ -97,7 +97,7 @@ namespace PriroMex
             while (mapPtr >= 0)
             {
                 MPCoord tmp = myCoords[mapPtr] as MPCoord;
-                if (tmp.Longitude < cd.Longitude - (1e-5)) break;
+                if (tmp.Longitude < cd.Longitude - MPUtility.EPSILON) break;
 
                 if (tmp.EquivalentTo(cd))
                     return mapPtr;
@@ -107,7 +107,7 @@ namespace PriroMex
             while (mapPtr < myCoords.Count)
             {
                 MPCoord tmp = myCoords[mapPtr] as MPCoord;
-                if (tmp.Longitude > cd.Longitude + (1e-5)) break;
+                if (tmp.Longitude > cd.Longitude + MPUtility.EPSILON) break;
 
                 if (tmp.EquivalentTo(cd))
                     return mapPtr;

@@ -371,7 +371,7 @@ namespace PriroMex
                 int nPrev = idx + 1;
                 if (nPrev >= NumberOfCoords)
                     nPrev = 0;
-                // get the reverse of the preceding MPLinsSeg to this idx
+                // get the reverse of the preceding MPLineSeg to this idx
                 MPLineSeg pls = _linesegs[nPrev] as MPLineSeg;
                 // CreateEdges stores edge k as running from point k-1 to point k. Reversing edge
                 // idx+1 therefore gives the edge from idx+1 back to idx.
@@ -1369,7 +1369,7 @@ namespace PriroMex
                 double brg4 = (brg3 + Math.PI) % (2.0 * Math.PI);
 
                 double dist2;
-                if (diff < 0.00001)
+                if (diff < MPUtility.EPSILON)
                     dist2 = radDist;
                 else
                     dist2 = radDist / Math.Sin(0.5 * diff);
@@ -1424,9 +1424,9 @@ namespace PriroMex
                     // Find the leftmost point heading north
                     // In almost all shapes, this point is a boundary point
                     // To fix small problems with precision, add a slightly odd rule
-                    if (cd.Longitude < cdStart.Longitude + 0.00001)
+                    if (cd.Longitude < cdStart.Longitude + MPUtility.EPSILON)
                     {
-                        if (cd.Longitude < cdStart.Longitude - 0.00001 || cd.Latitude > cdStart.Latitude)
+                        if (cd.Longitude < cdStart.Longitude - MPUtility.EPSILON || cd.Latitude > cdStart.Latitude)
                         {
                             cdStart = cd;
                             idxStart = i;
