@@ -177,13 +177,13 @@ namespace PriroMex
 
             _lfGC_z = Math.Cos(_cdA.LatitudeRadians) * Math.Cos(_cdB.LatitudeRadians) * Math.Sin(_cdA.LongitudeRadians - _cdB.LongitudeRadians);
 
-            // Despite its name this is the vector norm. Dividing by it makes the pole a unit
-            // vector, which Intersect and DistanceTo depend on.
-            double lfSumSquares = Math.Sqrt((_lfGC_x * _lfGC_x) + (_lfGC_y * _lfGC_y) + (_lfGC_z * _lfGC_z));
+            // Dividing by the vector norm makes the pole a unit vector, which Intersect and
+            // DistanceTo depend on.
+            double lfNorm = Math.Sqrt((_lfGC_x * _lfGC_x) + (_lfGC_y * _lfGC_y) + (_lfGC_z * _lfGC_z));
 
-            _lfGC_x /= lfSumSquares;
-            _lfGC_y /= lfSumSquares;
-            _lfGC_z /= lfSumSquares;
+            _lfGC_x /= lfNorm;
+            _lfGC_y /= lfNorm;
+            _lfGC_z /= lfNorm;
 
             _bHaveGreatCircle = true;
         }
@@ -325,10 +325,10 @@ namespace PriroMex
             // handle different directions (check does allow for endpoint (returns true))
             if (_cdB.Latitude > 0.0)
             {
-                return (cd1.Latitude + 1e-05) > (_cdA.Latitude);
+                return (cd1.Latitude + MPUtility.EPSILON) > (_cdA.Latitude);
             }
 
-            return (cd1.Latitude - 1e-05) < (_cdA.Latitude);
+            return (cd1.Latitude - MPUtility.EPSILON) < (_cdA.Latitude);
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace PriroMex
             // If the foot lies on the segment, the two part lengths add up to the whole. The fixed
             // slack absorbs rounding. A larger sum means the foot is outside, so the nearer
             // endpoint decides.
-            if (lenA + lenB > Length + 0.00069048)
+            if (lenA + lenB > Length + MPUtility.EPSILON_MILES)
             {
                 // if not, use the closest end of the line
                 double angleA = _cdA.DistanceRadians(cd);

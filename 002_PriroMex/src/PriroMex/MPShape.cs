@@ -757,12 +757,12 @@ namespace PriroMex
                 // if AP+BP=AB then P is in line with A and B
                 double AB = P.Distance(O);
                 double AP = test_cd.Distance(P);
-                // 0.00069048 is the tolerance for distances in these units. It is used both to
+                // EPSILON_MILES is the tolerance for distances in these units. It is used both to
                 // prune far edges and to accept A+P+B as collinear.
-                if (AP <= AB + 0.00069048)
+                if (AP <= AB + MPUtility.EPSILON_MILES)
                 {
                     double PB = test_cd.Distance(O);
-                    if (Math.Abs(AP+PB-AB) < 0.00069048)
+                    if (Math.Abs(AP+PB-AB) < MPUtility.EPSILON_MILES)
                         return true;
                 }
                 O = P;
@@ -951,7 +951,7 @@ namespace PriroMex
                     // Only an edge ending exactly on the line's end point is taken as a hit. The
                     // closest such hit wins, and idx moves on one vertex so the trace continues
                     // beyond it.
-                    if (lfDist > 0.00069048 && (idx < 0 || lfDist < lfSmallestDist))
+                    if (lfDist > MPUtility.EPSILON_MILES && (idx < 0 || lfDist < lfSmallestDist))
                     {
                         lfSmallestDist = lfDist;
                         icdOut = new MPCoord(lnLine.PointB);
@@ -969,7 +969,7 @@ namespace PriroMex
                     double lfDist = lnLine.PointA.Distance(icdTest);
                     // Hits at the line's own start point, within the tolerance, are ignored so the
                     // trace does not find the crossing it has just left.
-                    if (lfDist > 0.00069048) // Ignore intersection with the vertex first in the line segment
+                    if (lfDist > MPUtility.EPSILON_MILES) // Ignore intersection with the vertex first in the line segment
                     { // find the shortest distance
                         if (idx < 0 || lfDist < lfSmallestDist)
                         {
@@ -1013,7 +1013,7 @@ namespace PriroMex
                     if (avoid.Contains(lnLine.PointB) < 0)
                     {
                         double lfDist = lnLine.Length;
-                        if (lfDist > 0.00069048 && (idx < 0 || lfDist < lfSmallestDist))
+                        if (lfDist > MPUtility.EPSILON_MILES && (idx < 0 || lfDist < lfSmallestDist))
                         {
                             lfSmallestDist = lfDist;
                             icdOut = new MPCoord(lnLine.PointB);
@@ -1032,7 +1032,7 @@ namespace PriroMex
                     if (avoid.Contains( icdTest) < 0)
                     {
                         double lfDist = lnLine.PointA.Distance(icdTest);
-                        if (lfDist > 0.00069048) // Ignore intersection with the vertex first in the line segment
+                        if (lfDist > MPUtility.EPSILON_MILES) // Ignore intersection with the vertex first in the line segment
                         { // find the shortest distance
                             if (idx < 0 || lfDist < lfSmallestDist)
                             {
