@@ -371,7 +371,6 @@ namespace PriroMex
                     iFillCol = bFillIsVisible ? pShape.SavedFillColour : -1;
                     bLineIsVisible = pShape.SavedLineColour >=0;
                     iLineCol = bLineIsVisible ? pShape.SavedLineColour : -1;
-                    if (bLineIsVisible) { int iLineWidth = pShape.SavedLineThickness; }
                 }
                 else
                 {
@@ -379,7 +378,6 @@ namespace PriroMex
                     iFillCol = bFillIsVisible ? mpShape.Fill.ForeColor : -1;
                     bLineIsVisible =  mpShape.Line.Visible;
                     iLineCol = bLineIsVisible ? mpShape.Line.ForeColor : -1;
-                    if (bLineIsVisible) { int iLineWidth = mpShape.Line.Weight; }
                 }
 
                 // Unnamed or blank-named shapes get generated IDs such as SHP1, SHP2; the counter
