@@ -615,7 +615,7 @@ namespace PriroMex
             myPM.ExportPushpins = chExportPushpins.Checked;
             myPM.ExportAllShapes = radioAllShapes.Checked;
             // Converts back to a fraction, e.g. 35 gives 0.35.
-            myPM.ExportAlpha = (double)trackBarAlpha.Value * .01;
+            myPM.ExportAlpha = trackBarAlpha.Value * .01;
             myPM.ExportHTMLFragment = chHTMLFragment.Checked;
             myPM.GoogleAPI_ID = boxGoogleID.Text;
             myPM.ExportCloseAllShapes = _bCloseAllShapes;
@@ -816,15 +816,15 @@ namespace PriroMex
             {
                 // The UTM dialog starts from the current zone, hemisphere and datum; they are
                 // written back only on OK.
-                UTMCoordForm UltraSecret = new UTMCoordForm();
-                UltraSecret.SetUTMParams(myPM.UTMZone, myPM.UTMHemisphere, myPM.UTMDatum);
-                if (UltraSecret.ShowDialog() == DialogResult.OK)
+                UTMCoordForm utmDialog = new UTMCoordForm();
+                utmDialog.SetUTMParams(myPM.UTMZone, myPM.UTMHemisphere, myPM.UTMDatum);
+                if (utmDialog.ShowDialog() == DialogResult.OK)
                 {
-                    myPM.UTMZone = UltraSecret.UTMZone;
-                    myPM.UTMHemisphere = UltraSecret.Hemisphere;
-                    myPM.UTMDatum = UltraSecret.Datum;
+                    myPM.UTMZone = utmDialog.UTMZone;
+                    myPM.UTMHemisphere = utmDialog.Hemisphere;
+                    myPM.UTMDatum = utmDialog.Datum;
                 }
-                UltraSecret.Dispose();
+                utmDialog.Dispose();
 
             }
             else if (radioPredefined.Checked)
