@@ -162,8 +162,8 @@ namespace PriroMex
             // an entry, and the DropDownList style keeps one selected.
             if (!bDontReadPushpins) sPushpinSet = (string)(comboPushpinSets.Items[comboPushpinSets.SelectedIndex]);
             // read the source selection radiobutton
-            int src = 0;
-            // If no other radio button is checked, src stays 0, which is SOURCE_ALL.
+            int src = SOURCE_ALL;
+            // If no other radio button is checked, src stays SOURCE_ALL.
             if (radioPushpinSet.Checked)
             {
                 src = SOURCE_PUSHPINSET;
