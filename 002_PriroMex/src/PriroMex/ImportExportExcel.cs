@@ -115,11 +115,10 @@ namespace PriroMex
         {
             // Lookup is by exact field name. A new name takes the next free column and gets its
             // header written in row 1 at once. Data rows are only written later in one block.
-            string sKeyCopy = sKey;
-            if (htKeyList.ContainsKey(sKeyCopy))
+            if (htKeyList.ContainsKey(sKey))
             {
                 // key found in the list -return mapped column
-                return (int)htKeyList[sKeyCopy];
+                return (int)htKeyList[sKey];
             }
 
             // Key not found in the list:
@@ -128,7 +127,7 @@ namespace PriroMex
             int nColumn = nNextNewColumn++;
 
             // Mapping entry
-            htKeyList[sKeyCopy] = nColumn;
+            htKeyList[sKey] = nColumn;
 
             // Write new column heading
             WriteExcelText(osheet, 1, nColumn, sKey);
