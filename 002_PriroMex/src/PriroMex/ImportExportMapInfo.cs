@@ -792,8 +792,7 @@ namespace PriroMex
             int bl = col & 0xff;
             int gr = col & 0xff00;
             int re = (col >> 16) & 0xff;
-            int swapped = (bl << 16) + gr + re;
-            return swapped;
+            return (bl << 16) + gr + re;
         }
 
 
@@ -1052,8 +1051,7 @@ namespace PriroMex
                 wr_mif.WriteLine("VERSION 400");
                 wr_mif.WriteLine("Charset \"WindowsLatin1\"");
                 wr_mif.WriteLine("DELIMITER \",\"");
-                String s1 = projExternal.SaveProjectionToCoordSys();
-                wr_mif.WriteLine("COORDSYS " + s1);
+                wr_mif.WriteLine("COORDSYS " + projExternal.SaveProjectionToCoordSys());
                 iProgress += 4;
 
                 // first time through the list of shapes we are looking for
